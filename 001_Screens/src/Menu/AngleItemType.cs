@@ -1,0 +1,11 @@
+namespace Menu
+{
+    /// <summary>
+    /// A default AngleItemType is CONTROLLER, since it is first.
+    /// </summary>
+    public enum AngleItemType
+    {
+        CONTROLLER,
+        TIMER
+    }
+}

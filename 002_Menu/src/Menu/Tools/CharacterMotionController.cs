@@ -1,0 +1,59 @@
+using System.Linq;
+using Menu;
+using Screens;
+using Microsoft.Xna.Framework;
+using Shapes;
+using AvatarSlapFight;
+using BEPUphysics.MathExtensions;
+using BEPUphysics.Paths.PathFollowing;
+
+namespace Menu.Tools
+{
+    public class CharacterMotionController : MenuItem
+    {
+        bool m_camLock;
+        CubeObj m_player;
+        EntityRotator m_playerRotator;
+
+        public CharacterMotionController(GameScreen screen,CubeObj player,EntityRotator rotator) : base(screen)
+        {
+            m_player = player;
+            m_camLock = false;
+            m_playerRotator = rotator;
+
+        
+        }
+
+        public override void HandleInput(TimeTracker gameTime)
+        {
+            if (!m_camLock)
+            {
+                // The camera is updated first, so the player's target orientation uses this
+                // frame's yaw.
+                m_screen.World.Game.Camera.Update(gameTime);
+                Camera c = m_screen.World.Game.Camera;
+                // Only yaw is used, so the rotator keeps the player upright.
+                Matrix3X3 cm = Matrix3X3.CreateFromAxisAngle(new Vector3(0, 1, 0), c.Yaw);
+                Quaternion rotation = new Quaternion();
+                Matrix3X3.CreateQuaternion(ref cm, out rotation);
+                m_playerRotator.TargetOrientation = rotation;
+
+                //we want to move in the direction relative to the camera's rotation, and not modify the y velocity, gravity, etc
+                //we need to use the orientationMatrix from the object
+                Matrix3X3 mat = m_player.GetDefaultPart().OrientationMatrix;
+                Vector3 dd = m_player.GetDefaultPart().LinearVelocity;
+                // Horizontal velocity is cleared each frame so stick input replaces it instead of
+                // accumulating. Vertical velocity, including gravity, is kept.
+                dd.X = 0;
+                dd.Z = 0;
+                m_player.GetDefaultPart().LinearVelocity = dd;
+                // A full stick deflection on one axis gives 10 units per second along the body's
+                // own forward or right.
+                m_player.GetDefaultPart().LinearVelocity += ControlManager.LeftStick(ControlManager.ActiveMenuIndex).Y * mat.Forward * 10;
+                m_player.GetDefaultPart().LinearVelocity += ControlManager.LeftStick(ControlManager.ActiveMenuIndex).X * mat.Right * 10;
+                // The camera follows 7 units back along its view direction and 4 units up.
+                c.Position = m_player.GetDefaultPart().Position - c.Forward * 7 + new Vector3(0, 4, 0);
+            }
+        }
+    }
+}
