@@ -1,3 +1,4 @@
+using Renderer;
 using System.Diagnostics;
 using System.Threading;
 using BEPUphysics;

@@ -1,3 +1,4 @@
+using Renderer;
 using System;
 using System.Collections.Generic;
 using BEPUphysics;

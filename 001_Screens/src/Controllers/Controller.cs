@@ -1,7 +1,4 @@
 using Microsoft.Xna.Framework;
-using XNAnimation.Controllers;
-using InputHelper;
-using XNAnimation;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace Controllers

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.ResourceManagement;
 using BEPUphysics.Paths.PathFollowing;
 using Renderer;
 using BEPUphysics.Constraints.TwoEntity.Motors;

@@ -1,11 +1,10 @@
+using Renderer;
 using System.Collections.Generic;
 using System.Linq;
 
 
 using BEPUphysics;
 using BEPUphysics.Collidables;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.CollisionTests.CollisionAlgorithms.GJK;
 using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;

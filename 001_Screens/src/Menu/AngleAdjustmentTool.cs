@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Menu.Tools;
 using Microsoft.Xna.Framework;
 using Controllers;
-using View;
 using Renderer;
 
 namespace Menu

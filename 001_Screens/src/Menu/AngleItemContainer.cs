@@ -1,3 +1,4 @@
+using Renderer;
 using Controllers;
 using Menu.Tools;
 using Microsoft.Xna.Framework;

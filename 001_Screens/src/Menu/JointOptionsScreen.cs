@@ -1,7 +1,7 @@
+using Renderer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using physicsObj;
 using Microsoft.Xna.Framework;
 using Controllers;
 using Menu.Tools;

@@ -1,3 +1,4 @@
+using Renderer;
 using System;
 using Microsoft.Xna.Framework;
 

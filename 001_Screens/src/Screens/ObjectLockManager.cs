@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using physicsObj;
 using Microsoft.Xna.Framework.Net;
 
 namespace Screens

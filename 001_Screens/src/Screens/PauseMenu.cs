@@ -6,8 +6,6 @@ using Renderer;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using ParticleManager;
-using GameComponents;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using Microsoft.Xna.Framework.Net;

@@ -6,7 +6,6 @@ using AvatarSlapFight;
 
 using Renderer;
 
-using Threading;
 
 namespace Screens
 {

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Primitives3D;
-using RenderLibrary;
 using Renderer;
 using MathHelper = Microsoft.Xna.Framework.MathHelper;
 using Avatar;
@@ -83,7 +82,7 @@ namespace Screens
         public void Draw(TimeTracker gameTime, bool isPaused)
         {
             var cam = m_sim.Game.Camera;
-            m_obj.Draw(gameTime);
+            m_obj.Draw(gameTime, null);
 
             if (m_bIsStarting)
             {

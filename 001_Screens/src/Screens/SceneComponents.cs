@@ -14,7 +14,6 @@ using Microsoft.Xna.Framework.Input;
 using System.IO;
 using BEPUphysics.Constraints.SolverGroups;
 using BEPUphysics.CollisionShapes;
-using BEPUphysics.CollisionShapes.ConvexShapes;
 using Avatar;
 using Shapes;
 using Controllers;

@@ -8,10 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using Renderer;
-using physicsObj;
-using physicsObj.Avatar;
 using AvatarSlapFight;
 using System.IO;
 namespace Screens

@@ -1,3 +1,4 @@
+using Renderer;
 using System;
 using System.Collections.Generic;
 using BEPUphysics;
@@ -9,10 +10,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Avatar;
 using Controllers;
-using IK;
 using BEPUphysics.Constraints;
-using AltaTo;
-using RenderLibrary;
 
 
 namespace Shapes

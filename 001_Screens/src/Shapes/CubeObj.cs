@@ -10,7 +10,6 @@ using Renderer3D;
 using AvatarSlapFight;
 using Primitives3D;
 using BEPUphysics.MathExtensions;
-using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Collidables;
 
 

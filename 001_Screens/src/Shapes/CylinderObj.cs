@@ -1,3 +1,4 @@
+using Renderer;
 using AvatarSlapFight;
 using Microsoft.Xna.Framework;
 using BEPUphysics;

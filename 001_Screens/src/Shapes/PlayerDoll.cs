@@ -1,3 +1,4 @@
+using Renderer;
 using Microsoft.Xna.Framework;
 using BEPUphysics;
 using BEPUphysics.Collidables;
@@ -12,7 +13,6 @@ using AvatarSlapFight;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProceduralAnimations;
 using Controllers;
 using Primitives3D;
 using Renderer3D;

@@ -1,3 +1,4 @@
+using Renderer;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -12,7 +13,7 @@ using Renderer3D;
 using BEPUphysics.SolverSystems;
 using System.IO;
 using Microsoft.Xna.Framework.Net;
-using Screens.SceneComponents;
+using static Screens.SceneComponents;
 
 
 namespace Shapes

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Primitives3D;
 using Renderer3D;
 using Renderer;
-using Screens.SceneComponents;
+using static Screens.SceneComponents;
 
 namespace Shapes
 {

@@ -13,11 +13,9 @@ using Renderer;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables;
 using BEPUphysics.CollisionRuleManagement;
-using Screens.SceneComponents;
+using static Screens.SceneComponents;
 
-using AvatarSlapFight.Shapes;
 
-using BEPUphysics.CollisionTests.CollisionAlgorithms.GJK;
 using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.MathExtensions;

@@ -1,3 +1,4 @@
+using Renderer;
 using Microsoft.Xna.Framework;
 
 namespace Menu
@@ -24,6 +25,14 @@ namespace Menu
         public virtual void Draw()
         {
 
+        }
+
+        public virtual void Draw(Vector2 pos, TimeTracker gameTime)
+        {
+        }
+
+        protected MenuItem()
+        {
         }
 
         public MenuItem( Screens.GameScreen screen)

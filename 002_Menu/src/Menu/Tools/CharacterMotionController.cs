@@ -1,3 +1,4 @@
+using Renderer;
 using System.Linq;
 using Menu;
 using Screens;
@@ -22,6 +23,11 @@ namespace Menu.Tools
             m_playerRotator = rotator;
 
         
+        }
+
+        public CharacterMotionController(GameScreen screen, Player player)
+            : this(screen, (CubeObj)player.Shape, player.Rotator)
+        {
         }
 
         public override void HandleInput(TimeTracker gameTime)

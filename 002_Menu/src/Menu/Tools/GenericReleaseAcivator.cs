@@ -1,3 +1,4 @@
+using Renderer;
 using Menu;
 using Screens;
 using Microsoft.Xna.Framework.Input;
@@ -14,6 +15,12 @@ namespace Menu.Tools
         public GenericReleaseAcivator(
             GameScreen screen, Buttons b, PressActivator activate)
             : base(screen)
+        {
+            activator = activate;
+            button = b;
+        }
+
+        public GenericReleaseAcivator(Buttons b, PressActivator activate)
         {
             activator = activate;
             button = b;
