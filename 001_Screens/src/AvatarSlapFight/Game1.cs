@@ -75,17 +75,24 @@ namespace AvatarSlapFight
 
         protected override void Update(GameTime gameTime)
         {
-            TimeTracker time = new TimeTracker(gameTime);
             GamePadState[] pads = new GamePadState[4];
             for (int i = 0; i < pads.Length; i++)
                 pads[i] = GamePad.GetState((PlayerIndex)i);
-            ControlManager.Update(Keyboard.GetState(), pads);
+            Frame(gameTime, Keyboard.GetState(), pads);
+            base.Update(gameTime);
+        }
 
+        /// <summary>
+        /// One frame of input and update of the top screen, from the given keyboard and pad states.
+        /// </summary>
+        public void Frame(GameTime gameTime, KeyboardState keyboard, GamePadState[] pads)
+        {
+            TimeTracker time = new TimeTracker(gameTime);
+            ControlManager.Update(keyboard, pads);
             ScreenStorage.HandleInput(time);
             ScreenStorage.Update(time);
             if (ScreenStorage.Count == 0)
                 Exit();
-            base.Update(gameTime);
         }
 
         protected override void Draw(GameTime gameTime)
