@@ -52,8 +52,8 @@ namespace Renderer
         }
 
         /// <summary>
-        /// Marks a flat, unlit UI sprite. Every sprite here is drawn flat, so it changes nothing
-        /// on screen.
+        /// Marks a flat, unlit UI sprite; a sprite that is not flat is drawn shaded (darker), as the
+        /// level grid does with the thumbnails that are not selected.
         /// </summary>
         public bool FlatColor { get; set; }
 
@@ -101,7 +101,8 @@ namespace Renderer
                 (int)System.Math.Round(m_texCoords.Y * tex.Height),
                 (int)System.Math.Round((m_texCoords.Z - m_texCoords.X) * tex.Width),
                 (int)System.Math.Round((m_texCoords.W - m_texCoords.Y) * tex.Height));
-            SceneRenderer.AddSprite(tex, source, Position - Origin, SurfaceScale, Color * m_alpha, m_layer);
+            Color color = FlatColor ? Color : new Color(Color.ToVector3() * 0.6f);
+            SceneRenderer.AddSprite(tex, source, Position - Origin, SurfaceScale, color * m_alpha, m_layer);
         }
     }
 }
