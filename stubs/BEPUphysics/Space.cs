@@ -49,6 +49,8 @@ namespace BEPUphysics
         {
             m_world = new World();
             m_world.NarrowPhaseFilter = new NoSolverFilter(this);
+            // Substeps keep jointed ragdolls steady enough to come to rest.
+            m_world.SubstepCount = 4;
             m_forceUpdater = new ForceUpdater(m_world);
             m_beginCollide = OnBeginCollide;
         }

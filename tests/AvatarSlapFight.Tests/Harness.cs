@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using AvatarSlapFight;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -58,6 +60,16 @@ namespace AvatarSlapFight.Tests
         {
             for (int i = 0; i < count; i++)
                 Frame(game);
+        }
+
+        /// <summary>The screen on top of the stack (the one that takes input).</summary>
+        public static Screen Top
+        {
+            get
+            {
+                var screens = (List<Screen>)typeof(ScreenStorage).GetField("m_screens", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                return screens.Count > 0 ? screens[screens.Count - 1] : null;
+            }
         }
 
         /// <summary>A clean screen stack with pad 0 driving the menus.</summary>

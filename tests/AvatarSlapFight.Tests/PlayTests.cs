@@ -1,0 +1,167 @@
+using System.IO;
+using Avatar;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Renderer;
+using Screens;
+using Shapes;
+using Xunit;
+
+namespace AvatarSlapFight.Tests
+{
+    /// <summary>The title, the level grid and play mode, as the player reaches them.</summary>
+    [Collection("game")]
+    public class PlayTests
+    {
+        readonly Game1 m_game;
+        readonly World m_world;
+
+        public PlayTests(GameFixture fixture)
+        {
+            m_game = fixture.Game;
+            Play.Reset(m_game);
+            m_world = new World(m_game);
+        }
+
+        GameScreen OpenFirstLevel()
+        {
+            new GameStartMenu(m_world, new AvatarHandler(0));
+            Play.Press(m_game, Keys.Enter);
+            return Assert.IsType<GameScreen>(Play.Top);
+        }
+
+        static Target FirstTarget(SceneComponents scene)
+        {
+            for (int i = 0; i < 100000; i++)
+                if (scene.IsEntity(i) && scene.GetShape(scene.GetEntity(i)) is Target)
+                    return (Target)scene.GetShape(scene.GetEntity(i));
+            return null;
+        }
+
+        [Fact]
+        public void TitleBeginsOnAnyKey()
+        {
+            ControlManager.ActiveMenuIndex = -1;
+            new PressStartScreen(m_world);
+            Play.Frame(m_game);
+            Assert.IsType<PressStartScreen>(Play.Top);
+            Play.Press(m_game, Keys.X);
+            Assert.IsType<GameStartMenu>(Play.Top);
+            Assert.Equal(0, ControlManager.ActiveMenuIndex);
+        }
+
+        [Fact]
+        public void TrialPlaysOnlyTheFirstRow()
+        {
+            new GameStartMenu(m_world, new AvatarHandler(0));
+            Play.Press(m_game, Keys.Down);
+            Play.Press(m_game, Keys.Enter);
+            Assert.IsType<GameStartMenu>(Play.Top);
+            try
+            {
+                Guide.SimulateTrialMode = false;
+                Play.Press(m_game, Keys.Enter);
+                Assert.IsType<GameScreen>(Play.Top);
+                Assert.Equal("levels/Lev3", GameStartMenu.LastFileLoaded);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
+        [Fact]
+        public void GridTextItemsOpenAbout()
+        {
+            new GameStartMenu(m_world, new AvatarHandler(0));
+            Play.Press(m_game, Keys.Up, Keys.None);
+            Play.Press(m_game, Keys.Up);
+            Play.Press(m_game, Keys.Enter);
+            Assert.IsType<AboutScreen>(Play.Top);
+        }
+
+        [Fact]
+        public void LaunchBurstsABubbleThenScoresAndRestarts()
+        {
+            GameScreen screen = OpenFirstLevel();
+            RagdollPlayer doll = screen.GetPlayerRagdoll();
+            Target target = FirstTarget(screen.Scene);
+            doll.Position = target.GetDefaultPart().Position + new Vector3(0, 0, 6);
+            Play.Press(m_game, Keys.Enter);
+            Play.Frames(m_game, 4);
+            Play.Press(m_game, Keys.Enter);
+            for (int i = 0; i < 3000 && !doll.Done; i++)
+                Play.Frame(m_game);
+
+            Assert.True(doll.Done);
+            Assert.True(doll.Score >= 1);
+            Assert.StartsWith("Bubbles Captured: " + doll.Score, doll.ScoreString);
+            Assert.Equal(doll.Score, SaveManager.Scores[1]);
+
+            // The pause menu opens on Restart, which replays the level.
+            Play.Frames(m_game, 2);
+            Play.Press(m_game, Keys.Enter);
+            GameScreen again = Assert.IsType<GameScreen>(Play.Top);
+            Assert.NotSame(screen, again);
+            Assert.False(again.GetPlayerRagdoll().Done);
+        }
+
+        [Fact]
+        public void StartPausesWithResumeAndExitReturnsToTheGrid()
+        {
+            GameScreen screen = OpenFirstLevel();
+            Play.Press(m_game, Keys.Escape);
+            // Resume, Restart, Purchase, Exit to Menu.
+            Play.Press(m_game, Keys.Up);
+            Play.Press(m_game, Keys.Enter);
+            Assert.IsType<GameStartMenu>(Play.Top);
+
+            screen = OpenFirstLevel();
+            Play.Press(m_game, Keys.Escape);
+            Play.Press(m_game, Keys.Enter);
+            Assert.Same(screen, Play.Top);
+            Play.Press(m_game, Keys.Enter);
+            Assert.True(screen.GetPlayerRagdoll().Running == false);
+        }
+
+        [Fact]
+        public void BestScoreSurvivesInitLoadAndOnlyABetterOneReplacesIt()
+        {
+            SaveManager.UpdateScore(7, 5);
+            SaveManager.UpdateScore(7, 3);
+            SaveManager.InitLoad();
+            Assert.Equal(5, SaveManager.Scores[7]);
+            SaveManager.UpdateScore(7, 9);
+            SaveManager.InitLoad();
+            Assert.Equal(9, SaveManager.Scores[7]);
+        }
+
+        [Fact]
+        public void SaveListSurvivesInitLoad()
+        {
+            SaveManager.NewFile("Save" + (SaveManager.NumSaves + 1));
+            string name = SaveManager.FileNameList[0];
+            SaveManager.InitLoad();
+            Assert.Contains(name, SaveManager.FileNameList);
+            Assert.Equal(SaveManager.FileNameList.Count, SaveManager.ModifiedTimesList.Count);
+        }
+
+        [Fact]
+        public void SceneFileRoundTripKeepsShapesIdsAndStates()
+        {
+            GameScreen screen = new GameScreen(m_world, null, false, null, 0);
+            screen.Scene.LoadData(new BinaryReader(File.OpenRead("levels/Lev4")));
+            MemoryStream first = new MemoryStream();
+            screen.Scene.SaveData(new BinaryWriter(first));
+
+            Play.Reset(m_game);
+            m_world.Init();
+            GameScreen other = new GameScreen(m_world, null, false, null, 0);
+            other.Scene.LoadData(new BinaryReader(new MemoryStream(first.ToArray())));
+            MemoryStream second = new MemoryStream();
+            other.Scene.SaveData(new BinaryWriter(second));
+            Assert.Equal(first.ToArray(), second.ToArray());
+        }
+    }
+}
