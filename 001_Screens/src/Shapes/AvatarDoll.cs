@@ -413,7 +413,7 @@ namespace Shapes
             #region Add Angular Motors and Joints
 
             // limit jittery motion
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < 13; i++)
             {
                 m_motors[i].Tension = 100;
                 m_motors[i].JointsMode = JOINT_MODE.NONE;
