@@ -73,7 +73,8 @@ namespace Menu
                     {
                         int toolType = ((AngleAdjustmentTool)items[i]).GetControlItem();
                         Vector3 goalVal = ((AngleAdjustmentTool)items[i]).GetGoal();
-                        m_jointController.AddControllerAction((CONTROL_TYPES)toolType, Vector3.Zero, goalVal);
+                        // The choice 0..3 is the button A, B, X or Y.
+                        m_jointController.AddControllerAction(new CONTROL_TYPES[] { CONTROL_TYPES.A, CONTROL_TYPES.B, CONTROL_TYPES.X, CONTROL_TYPES.Y }[toolType], Vector3.Zero, goalVal);
                     }
                 }
             }

@@ -52,6 +52,8 @@ namespace Screens
 
         public void SaveExit()
         {
+            // Saved as a new scene, the way SaveMenu's New Scene saves.
+            new SaveMenu(m_screen).Save();
             m_screen.Exit();
         }
 

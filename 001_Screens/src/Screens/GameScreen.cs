@@ -172,6 +172,11 @@ namespace Screens
             
             m_scene.Draw(gameTime);
 
+            if (m_playerTools != null && m_pauseMenu == null)
+            {
+                m_playerTools.Draw(gameTime);
+            }
+
             foreach (byte id in m_players.Keys)
             {
                 if (DrawOthers || m_players[id] == m_player)
@@ -519,6 +524,12 @@ namespace Screens
 
             // load world
             GameScreen screen = new GameScreen(m_sim, null, m_bIsPlaying, m_avatar, m_levelNum);
+            // A level is a file in the game's folder; otherwise it is a save (none for a new scene).
+            if (!System.IO.File.Exists(GameStartMenu.LastFileLoaded))
+            {
+                SaveManager.LoadScene(GameStartMenu.LastFileLoaded, screen.m_scene);
+                return;
+            }
             System.IO.StreamReader stream = new System.IO.StreamReader(GameStartMenu.LastFileLoaded);
             System.IO.BinaryReader reader = new System.IO.BinaryReader(stream.BaseStream);
             screen.m_scene.LoadData(reader);

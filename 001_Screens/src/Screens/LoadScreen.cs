@@ -16,7 +16,15 @@ namespace Screens
             m_sim = sim;
             m_iconImageButtons = new List<MenuSelectionItem>();
             m_iIndex = 0;
+            m_isSavedByPlayer = isSavedByPlayer;
             List<string> names = SaveManager.FileNameList;
+            if (!isSavedByPlayer)
+            {
+                // The samples are the levels the game ships, levels/Lev1..Lev13.
+                names = new List<string>();
+                for (int i = 1; i <= 13; i++)
+                    names.Add("Lev" + i);
+            }
             for (int i = 0; i < names.Count; i++)
             {
                 SpriteInstance spr = TextureContainer.GetSprite("images/whitesquare", default(Vector2), 1000f);
@@ -24,7 +32,8 @@ namespace Screens
 
                 List<string> details = new List<string>();
                 details.Add(names[i]);
-                details.Add("Last Changed: " + SaveManager.ModifiedTimesList[i].Year + "/" + SaveManager.ModifiedTimesList[i].Month + "/" + SaveManager.ModifiedTimesList[i].Day + " at " + SaveManager.ModifiedTimesList[i].Hour + ":" + SaveManager.ModifiedTimesList[i].Minute + ":" + SaveManager.ModifiedTimesList[i].Second);
+                if (isSavedByPlayer)
+                    details.Add("Last Changed: " + SaveManager.ModifiedTimesList[i].Year + "/" + SaveManager.ModifiedTimesList[i].Month + "/" + SaveManager.ModifiedTimesList[i].Day + " at " + SaveManager.ModifiedTimesList[i].Hour + ":" + SaveManager.ModifiedTimesList[i].Minute + ":" + SaveManager.ModifiedTimesList[i].Second);
                 m_iconImageButtons.Add(new ImageDescriptionItem(spr, details, new MenuAction(Load)));
             }
             m_iconImageButtons.Add(new BasicTextMenuItem("Cancel", new MenuAction(Return)));
@@ -35,6 +44,7 @@ namespace Screens
         private List<MenuSelectionItem> m_iconImageButtons;
         private int m_iIndex;
         private World m_sim;
+        private bool m_isSavedByPlayer;
 
         public void Return()
         {
@@ -45,7 +55,10 @@ namespace Screens
         public void Load()
         {
             // set the level's file name
-            new ServerOptionScreen(true, m_iIndex, m_sim);
+            if (m_isSavedByPlayer)
+                new ServerOptionScreen(true, m_iIndex, m_sim);
+            else
+                new ServerOptionScreen(false, -1, m_sim).LoadMyLevel("levels/Lev" + (m_iIndex + 1));
         }
 
         public override void Draw(TimeTracker gameTime)
@@ -98,7 +111,7 @@ namespace Screens
 
             if (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Microsoft.Xna.Framework.Input.Buttons.X))
             {
-                if (m_iIndex < m_iconImageButtons.Count - 1)
+                if (m_isSavedByPlayer && m_iIndex < m_iconImageButtons.Count - 1)
                 {
                     SaveManager.DeleteFile(SaveManager.FileNameList[m_iIndex]);
                     m_iconImageButtons[m_iIndex].IsActivated = false;

@@ -99,6 +99,19 @@ namespace Screens
             }
         }
 
+        /// <summary>
+        /// A deleted object is no longer sent, so its id leaves the owned list.
+        /// </summary>
+        public void RemoveObject(int i)
+        {
+            int index = m_myObjectIds.IndexOf(i);
+            if (index >= 0)
+            {
+                m_myObjectIds.RemoveAt(index);
+                m_nextSend.RemoveAt(index);
+            }
+        }
+
         public void WriteOwnership(PacketWriter writer)
         {
         }

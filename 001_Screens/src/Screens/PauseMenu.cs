@@ -52,10 +52,11 @@ namespace Screens
                 m_menuItems.Add(new BasicTextMenuItem("Resume", new MenuAction(Unpause)));
                 m_menuItems.Add(new BasicTextMenuItem("Restart", new MenuAction(Restart)));
                 m_menuItems.Add(new BasicTextMenuItem("Purchase", new MenuAction(Purchase)));
-                // Save Scene is offered only when the screen is not playing.
+                // Save Scene and Options are offered only when the screen is not playing.
                 if (!m_screen.IsPlaying)
                 {
                     m_menuItems.Add(new BasicTextMenuItem("Save Scene", new MenuAction(SaveScene)));
+                    m_menuItems.Add(new BasicTextMenuItem("Options", new MenuAction(OpenOptions)));
                 }
                 m_menuItems.Add(new BasicTextMenuItem("Exit to Menu", new MenuAction(Exit)));
             }
@@ -68,6 +69,12 @@ namespace Screens
         }
         public void Exit()
         {
+            // Where the scene can be saved, leaving asks first.
+            if (!Done && !m_screen.IsPlaying)
+            {
+                this.m_exitMenu = new ExitConfirmation(m_screen);
+                return;
+            }
             m_screen.Exit();
         }
         public void Restart()

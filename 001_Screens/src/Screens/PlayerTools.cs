@@ -680,6 +680,10 @@ namespace Screens
             {
                 m_materialEditor.Draw(gameTime);
             }
+            else if (!m_screen.DrawControls)
+            {
+                // Hide Controls leaves out the tool prompts only.
+            }
             else if (m_iCurMenu == 0)
             {
                 if (m_heldEntity != null)

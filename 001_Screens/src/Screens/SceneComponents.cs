@@ -266,6 +266,7 @@ namespace Screens
                     }
                 }
                 RemoveWelds(entities[i]);
+                m_ownershipManager.RemoveObject(m_IDentities[entities[i]]);
             }
             shape.Clean(m_sim, m_shapeMap);
             m_shapes.Remove(shape);
@@ -992,9 +993,9 @@ namespace Screens
                 {
                     int newID = reader.ReadInt32(); //read in this shape's ID
 
-                    if (curShapeStartID == newID) //overwrite shape id, and can safely assume id's are set in order. That is to say, id's in entities are requested in order so when we write them out they should be in order as well. This is to make sure multiple id sources (like main body updates) don't causes numbers to not be sequential
+                    if (curShapeStartID <= newID) //move the next free id past every loaded id, so a gap (a joint or a deleted block) is not handed out again onto a later loaded id
                     {
-                        curShapeStartID++;
+                        curShapeStartID = newID + 1;
                     }
 
                     mainPos = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());

@@ -59,6 +59,7 @@ namespace Screens
         {
             // Edit and play differ only in the third constructor argument (false here, true in
             // CreateLocalPlay).
+            GameStartMenu.LastFileLoaded = m_fileToLoad;
             GameScreen created = new GameScreen(currentSimulation, null, false, m_playerAva, 0);
             if (m_fileToLoad.Length > 0)
             {
@@ -68,6 +69,7 @@ namespace Screens
         public void LoadMyLevel(String fileName)
         {
 			// This reads a path relative to the working directory, not isolated storage.
+            GameStartMenu.LastFileLoaded = fileName;
 			StreamReader prot = new StreamReader(fileName);
             BinaryReader reader = new BinaryReader(prot.BaseStream);            
             GameScreen created = new GameScreen(currentSimulation, null, false, m_playerAva, 0);
@@ -83,6 +85,7 @@ namespace Screens
         }
         public void CreateLocalPlay()
         {
+            GameStartMenu.LastFileLoaded = m_fileToLoad;
             GameScreen created = new GameScreen(currentSimulation, null, true, m_playerAva, 0);
             if (m_fileToLoad.Length > 0)
             {

@@ -34,9 +34,9 @@ namespace Menu.Tools
         {
             if (!m_camLock)
             {
-                // The camera is updated first, so the player's target orientation uses this
+                // The camera reads the sticks first, so the player's target orientation uses this
                 // frame's yaw.
-                m_screen.World.Game.Camera.Update(gameTime);
+                m_screen.World.Game.Camera.HandleInput(gameTime);
                 Camera c = m_screen.World.Game.Camera;
                 // Only yaw is used, so the rotator keeps the player upright.
                 Matrix3X3 cm = Matrix3X3.CreateFromAxisAngle(new Vector3(0, 1, 0), c.Yaw);
