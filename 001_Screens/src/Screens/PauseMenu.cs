@@ -57,6 +57,9 @@ namespace Screens
                 {
                     m_menuItems.Add(new BasicTextMenuItem("Save Scene", new MenuAction(SaveScene)));
                     m_menuItems.Add(new BasicTextMenuItem("Options", new MenuAction(OpenOptions)));
+                    // The background grows for the two items, keeping its top edge.
+                    m_bg.SurfaceScale += new Vector2(0, 40);
+                    m_bg.Position += new Vector2(0, 20);
                 }
                 m_menuItems.Add(new BasicTextMenuItem("Exit to Menu", new MenuAction(Exit)));
             }
