@@ -224,6 +224,7 @@ namespace Screens
             if (m_scene.RequestLock(objectID, gameID))
             {
                 myAction();
+                ReleaseLock();
             }
             else
             {
@@ -239,6 +240,7 @@ namespace Screens
             if (wasSuccessful)
             {
                 m_savedAction();
+                ReleaseLock();
             }
             m_savedAction = null;
         }
@@ -311,6 +313,13 @@ namespace Screens
                 m_player.Update(gameTime);
 
                 m_playerTools.Update(gameTime);
+            }
+            foreach (Player other in m_players.Values)
+            {
+                if (other != m_player)
+                {
+                    other.Update(gameTime);
+                }
             }
             if (m_ragdollPlayer != null)
             {

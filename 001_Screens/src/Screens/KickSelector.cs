@@ -21,6 +21,7 @@ namespace Screens
         private int m_iSelected;
         private OptionsMenu m_menu;
         private GameScreen m_screen;
+        private List<NetworkGamer> m_gamers = new List<NetworkGamer>();
         public KickSelector( OptionsMenu menu , GameScreen screen)
         {
             this.m_bg = TextureContainer.GetSprite("images/menuBg");
@@ -39,6 +40,7 @@ namespace Screens
                 if (!g.IsLocal)
                 {
                     m_menuItems.Add(new BasicTextMenuItem(g.DisplayName, new MenuAction(KickPlayer)));
+                    m_gamers.Add(g);
                 }
             }
 
@@ -48,8 +50,16 @@ namespace Screens
             m_iSelected = 0;
             m_menuItems[0].IsActivated = true;
         }
+        /// <summary>
+        /// Removes the selected gamer's machine from the session (only the host may) and closes.
+        /// </summary>
         public void KickPlayer()
         {
+            if (m_screen.IsHosting())
+            {
+                m_gamers[m_iSelected].Machine.RemoveFromSession();
+            }
+            Return();
         }
         public void Return()
         {
@@ -103,10 +113,6 @@ namespace Screens
                     m_iSelected = m_menuItems.Count - 1;
                 }
                 m_menuItems[m_iSelected].IsActivated = true;
-            }
-            if (ControlManager.PressedActivate(ControlManager.ActiveMenuIndex))
-            {
-                m_menuItems[m_iSelected].ActivationAction();
             }
         }
         public void Update(TimeTracker gameTime)

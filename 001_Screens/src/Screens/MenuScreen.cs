@@ -21,6 +21,7 @@ namespace Screens
         const int maxGamers = 4;
         AvatarSlapFight.World currentSimulation;
         NetworkSession networkSession;
+        GameScreen m_game;
         PacketWriter packetWriter = new PacketWriter();
         PacketReader packetReader = new PacketReader();
 
@@ -112,7 +113,7 @@ namespace Screens
                         // Solo passes the current networkSession, which is null unless a session
                         // was made earlier.
                         ScreenStorage.PopScreen("");
-                        new GameScreen(currentSimulation, networkSession, false, null, 0);
+                        new GameScreen(currentSimulation, networkSession, false, new Avatar.AvatarHandler(ControlManager.ActiveMenuIndex), 0);
                     }
                 }
             }
@@ -130,7 +131,7 @@ namespace Screens
                     if (networkSession.AllGamers.Count > 1)
                     {
                         ScreenStorage.PopScreen("");
-                        new GameScreen(currentSimulation, networkSession, false, null, 0);
+                        m_game = new GameScreen(currentSimulation, networkSession, false, new Avatar.AvatarHandler(ControlManager.ActiveMenuIndex), 0);
                     }
                     else
                     {
@@ -216,10 +217,17 @@ namespace Screens
         void SessionEndedEventHandler(object sender, NetworkSessionEndedEventArgs e)
         {
             // Shows why the session ended and clears it so the menu returns to the create, join
-            // and solo choices.
+            // and solo choices; a scene open in the session is closed and this menu comes back.
             errorMessage = e.EndReason.ToString();
             networkSession.Dispose();
             networkSession = null;
+            if (m_game != null)
+            {
+                m_game.World.Init();
+                ScreenStorage.PopScreen("");
+                ScreenStorage.PushScreen(this);
+                m_game = null;
+            }
         }
     }
 }

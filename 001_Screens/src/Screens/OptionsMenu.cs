@@ -257,7 +257,7 @@ namespace Screens
             // change while it is up.
             if (m_kickSel != null)
             {
-                m_kickSel.Draw(gameTime);
+                m_kickSel.HandleInput(gameTime);
                 return;
             }
 
@@ -319,7 +319,7 @@ namespace Screens
         {
             if (m_kickSel != null)
             {
-                m_kickSel.Draw(gameTime);
+                m_kickSel.Update(gameTime);
                 return;
             }
 

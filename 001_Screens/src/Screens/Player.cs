@@ -64,7 +64,7 @@ namespace Screens
             m_avatar.LoadContent(m_sim.Game.Content);
             m_avatar.LoadAvatar();
 
-            DrawSelf = false;
+            DrawSelf = !isLocal;
         }
 
         public bool DrawSelf

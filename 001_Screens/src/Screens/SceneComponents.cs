@@ -548,6 +548,7 @@ namespace Screens
                 return false;
             }
 
+            HasLockData = true;
             return false;
         }
 
@@ -1178,6 +1179,7 @@ namespace Screens
                     }
 
                     m_lockManager.LockToID(playerID, lockID, hasLock);
+                    HasLockData = true;
                 }
             }
             else //if we receive a response from the server
