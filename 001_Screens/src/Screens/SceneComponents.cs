@@ -549,6 +549,7 @@ namespace Screens
                 return false;
             }
 
+            HasLockData = true;
             return false;
         }
 
@@ -1179,6 +1180,7 @@ namespace Screens
                     }
 
                     m_lockManager.LockToID(playerID, lockID, hasLock);
+                    HasLockData = true;
                 }
             }
             else //if we receive a response from the server
