@@ -137,6 +137,9 @@ namespace AvatarSlapFight.Tests
             Play.Press(m_game, Keys.Escape);
             Play.Press(m_game, Keys.Up);
             Play.Press(m_game, Keys.Space);
+            // Exit to Menu asks first: Exit Without Saving.
+            Play.Press(m_game, Keys.Up);
+            Play.Press(m_game, Keys.Space);
             Play.Frames(m_game, 2);
             Assert.IsType<GameStartMenu>(Top());
             client.Dispose();

@@ -104,11 +104,10 @@ namespace Screens
 
         public static void HookSessionEvents(NetworkSession session)
         {
-            session.StartGame();
-
-            // Make sure players can join if desired.
+            // Only the host starts the game; make sure players can join if desired.
             if (session.IsHost)
             {
+                session.StartGame();
                 session.AllowJoinInProgress = true;
             }
         }
