@@ -57,8 +57,9 @@ namespace Menu.Tools
                 // own forward or right.
                 m_player.GetDefaultPart().LinearVelocity += ControlManager.LeftStick(ControlManager.ActiveMenuIndex).Y * mat.Forward * 10;
                 m_player.GetDefaultPart().LinearVelocity += ControlManager.LeftStick(ControlManager.ActiveMenuIndex).X * mat.Right * 10;
-                // The camera follows 7 units back along its view direction and 4 units up.
-                c.Position = m_player.GetDefaultPart().Position - c.Forward * 7 + new Vector3(0, 4, 0);
+                // The camera sits 1 unit above the player, where GameScreen.Draw puts it, so the
+                // tools' pick rays and the held goal follow the view that is drawn.
+                c.Position = m_player.GetDefaultPart().Position + new Vector3(0, 1, 0);
             }
         }
     }
