@@ -3,6 +3,7 @@
 // entity keeps its own state; Space.Add creates the Jitter2 body from it and Space.Remove copies it back.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Constraints;
 using BEPUphysics.Constraints.TwoEntity;
@@ -166,7 +167,7 @@ namespace BEPUphysics.Entities
         }
 
         /// <summary>Two-entity constraints in the space that touch this entity (a snapshot: safe to remove while enumerating).</summary>
-        public EntityConstraintCollection Constraints
+        public ReadOnlyCollection<TwoEntityConstraint> Constraints
         {
             get
             {
@@ -177,14 +178,14 @@ namespace BEPUphysics.Entities
                     if (c != null)
                         list.Add(c);
                 }
-                return new EntityConstraintCollection(list);
+                return list.AsReadOnly();
             }
         }
 
         /// <summary>Constraints and solver groups in the space that touch this entity (a snapshot).</summary>
-        public EntitySolverUpdateableCollection SolverUpdateables
+        public ReadOnlyCollection<EntitySolverUpdateable> SolverUpdateables
         {
-            get { return new EntitySolverUpdateableCollection(new List<EntitySolverUpdateable>(m_solverUpdateables)); }
+            get { return new List<EntitySolverUpdateable>(m_solverUpdateables).AsReadOnly(); }
         }
 
         /// <summary>Applies an impulse at a world location (no effect on kinematic entities).</summary>
