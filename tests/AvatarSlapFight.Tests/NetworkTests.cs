@@ -147,35 +147,46 @@ namespace AvatarSlapFight.Tests
         }
 
         [Fact]
-        public void CoEditingCreatesMovesAndLocksEachTime()
+        public void CoEditingCreatesMovesAndLocksWhileHeld()
         {
             NetworkSession[] s = Pair();
-            GameScreen host = new GameScreen(new World(m_game), s[0], false, new AvatarHandler(0), 0);
             GameScreen client = new GameScreen(new World(m_game), s[1], false, new AvatarHandler(0), 0);
-            Step(host, 2);
+            // The host's scene is on top: the keys are the host's.
+            GameScreen host = new GameScreen(new World(m_game), s[0], false, new AvatarHandler(0), 0);
+            Step(client, 2);
             int id = ShapeController.EntID;
             Play.Press(m_game, Keys.Space);
-            Step(host, 10);
-            Assert.True(host.Scene.IsEntity(id));
+            Step(client, 10);
+            Assert.True(client.Scene.IsEntity(id));
             Vector3 start = client.Scene.GetEntity(id).Position;
 
-            Step(host, 40, Keys.D);
-            Step(host, 60);
+            Step(client, 40, Keys.D);
+            Step(client, 60);
             Vector3 moved = client.Scene.GetEntity(id).Position;
             Assert.True(Vector3.Distance(start, moved) > 2);
             Assert.True(Vector3.Distance(moved, host.Scene.GetEntity(id).Position) < 0.5f);
 
+            // Freeze, then grab it again: while the host holds it, the client's grab runs nothing.
+            Play.Press(m_game, Keys.Y);
+            Play.Press(m_game, Keys.Back);
             int clientRuns = 0, hostRuns = 0;
-            for (int use = 1; use <= 2; use++)
+            Action clientGrab = () =>
             {
                 client.AcquireLock(id, () => clientRuns++);
                 for (int i = 0; i < 100 && client.IsWaitingLock(); i++)
-                    Step(host, 1);
-                Assert.Equal(use, clientRuns);
-                Step(host, 5);
-                host.AcquireLock(id, () => hostRuns++);
-                Assert.Equal(use, hostRuns);
-            }
+                    Step(client, 1);
+            };
+            clientGrab();
+            Assert.Equal(0, clientRuns);
+            // Drop: the lock goes with it.
+            Play.Press(m_game, Keys.Back);
+            Step(client, 5);
+            clientGrab();
+            Assert.Equal(1, clientRuns);
+            // An action that holds nothing releases its lock at once.
+            Step(client, 5);
+            host.AcquireLock(id, () => hostRuns++);
+            Assert.Equal(1, hostRuns);
             s[1].Dispose();
             s[0].Dispose();
         }

@@ -228,7 +228,11 @@ namespace Screens
             if (m_scene.RequestLock(objectID, gameID))
             {
                 myAction();
-                ReleaseLock();
+                // A grabbed block stays locked while it is held; letting it go releases the lock.
+                if (!m_playerTools.IsHolding)
+                {
+                    ReleaseLock();
+                }
             }
             else
             {
@@ -244,7 +248,10 @@ namespace Screens
             if (wasSuccessful)
             {
                 m_savedAction();
-                ReleaseLock();
+                if (!m_playerTools.IsHolding)
+                {
+                    ReleaseLock();
+                }
             }
             m_savedAction = null;
         }
@@ -254,7 +261,7 @@ namespace Screens
             return m_savedAction != null;
         }
 
-        private void ReleaseLock()
+        public void ReleaseLock()
         {
             m_scene.HasLockData = true;
             m_scene.ReleaseLocks();

@@ -179,6 +179,14 @@ namespace Screens
             }
         }
 
+        public bool IsHolding
+        {
+            get
+            {
+                return m_heldEntity != null;
+            }
+        }
+
         #endregion
         #region Manual Scale/Rotate
         /// <summary>
@@ -513,6 +521,7 @@ namespace Screens
 
                 m_heldEntity = null;
                 m_player.DisableGrabControls();
+                m_screen.ReleaseLock();
 
             }
         }
@@ -525,6 +534,7 @@ namespace Screens
             m_scene.RemoveShape(m_scene.GetShape(m_heldEntity));
             m_heldEntity = null;
             m_player.DisableGrabControls();
+            m_screen.ReleaseLock();
         }
 
 
@@ -560,6 +570,7 @@ namespace Screens
                 m_scene.GetShape(m_heldEntity).OnDrop(m_heldEntity);
                 m_heldEntity = null;
                 m_player.DisableGrabControls();
+                m_screen.ReleaseLock();
             }
         }
         private void SetRotateModeOn()
