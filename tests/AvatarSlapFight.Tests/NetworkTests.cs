@@ -233,6 +233,26 @@ namespace AvatarSlapFight.Tests
         }
 
         [Fact]
+        public void HostExitToMenuEndsTheSessionForTheClient()
+        {
+            NetworkSession hostSession = NetworkSession.Create(NetworkSessionType.SystemLink, 4, 16);
+            MenuScreen menu = new MenuScreen(new World(m_game));
+            Play.Press(m_game, Keys.Down);
+            Play.Press(m_game, Keys.Space);
+            GameScreen client = Assert.IsType<GameScreen>(Top());
+            // The host's scene is on top: Exit to Menu, then Exit Without Saving.
+            new GameScreen(new World(m_game), hostSession, false, new AvatarHandler(0), 0);
+            Play.Press(m_game, Keys.Escape);
+            Play.Press(m_game, Keys.Up);
+            Play.Press(m_game, Keys.Space);
+            Play.Press(m_game, Keys.Up);
+            Play.Press(m_game, Keys.Space);
+            Step(client, 10);
+            Assert.Same(menu, Top());
+            Assert.Equal("HostEndedSession", Field<string>(menu, "errorMessage"));
+        }
+
+        [Fact]
         public void ExitConfirmationWarnsOnlyTheHost()
         {
             NetworkSession[] s = Pair();

@@ -557,6 +557,12 @@ namespace Screens
             // pop screen
             ScreenStorage.PopScreen("");
 
+            // leave the session: the host's leaving ends it for the others
+            if (m_networkSession != null)
+            {
+                m_networkSession.Dispose();
+            }
+
             // back to main menu
             new GameStartMenu(m_sim, m_avatar);
         }
