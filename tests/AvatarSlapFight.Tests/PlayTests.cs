@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using BEPUphysics.Entities;
+using BEPUphysics.Entities.Prefabs;
 using Avatar;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -29,14 +32,6 @@ namespace AvatarSlapFight.Tests
             new GameStartMenu(m_world, new AvatarHandler(0));
             Play.Press(m_game, Keys.Enter);
             return Assert.IsType<GameScreen>(Play.Top);
-        }
-
-        static Target FirstTarget(SceneComponents scene)
-        {
-            for (int i = 0; i < 100000; i++)
-                if (scene.IsEntity(i) && scene.GetShape(scene.GetEntity(i)) is Target)
-                    return (Target)scene.GetShape(scene.GetEntity(i));
-            return null;
         }
 
         [Fact]
@@ -86,10 +81,9 @@ namespace AvatarSlapFight.Tests
         {
             GameScreen screen = OpenFirstLevel();
             RagdollPlayer doll = screen.GetPlayerRagdoll();
-            Target target = FirstTarget(screen.Scene);
-            doll.Position = target.GetDefaultPart().Position + new Vector3(0, 0, 6);
+            // The meter fills in 12 frames: launch at full power, straight ahead.
             Play.Press(m_game, Keys.Enter);
-            Play.Frames(m_game, 4);
+            Play.Frames(m_game, 10);
             Play.Press(m_game, Keys.Enter);
             for (int i = 0; i < 3000 && !doll.Done; i++)
                 Play.Frame(m_game);
@@ -105,6 +99,34 @@ namespace AvatarSlapFight.Tests
             GameScreen again = Assert.IsType<GameScreen>(Play.Top);
             Assert.NotSame(screen, again);
             Assert.False(again.GetPlayerRagdoll().Done);
+        }
+
+        [Fact]
+        public void EveryLevelStartsClearWithABubbleWithinReach()
+        {
+            Vector3 start = new Vector3(0, 5, 25);
+            for (int level = 1; level <= 13; level++)
+            {
+                Play.Reset(m_game);
+                m_world.Init();
+                GameScreen screen = new GameScreen(m_world, null, false, null, 0);
+                screen.Scene.LoadData(new BinaryReader(File.OpenRead("levels/Lev" + level)));
+                bool reachable = false;
+                for (int i = 0; i < 100000; i++)
+                {
+                    if (!screen.Scene.IsEntity(i))
+                        continue;
+                    Entity e = screen.Scene.GetEntity(i);
+                    if (e is Box box)
+                    {
+                        Vector3 local = Vector3.Transform(start - box.Position, Quaternion.Inverse(box.Orientation));
+                        Assert.False(Math.Abs(local.X) <= box.Width / 2 && Math.Abs(local.Y) <= box.Height / 2 && Math.Abs(local.Z) <= box.Length / 2, "Lev" + level);
+                    }
+                    else if (screen.Scene.GetShape(e) is Target)
+                        reachable |= e.Position.Y < 5 && new Vector2(e.Position.X, e.Position.Z - start.Z).Length() < 8;
+                }
+                Assert.True(reachable, "Lev" + level);
+            }
         }
 
         [Fact]
