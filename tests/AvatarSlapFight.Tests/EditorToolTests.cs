@@ -83,5 +83,17 @@ namespace AvatarSlapFight.Tests
             PressAt(joint.ConnectionA.Position + ((BEPUphysics.Constraints.TwoEntity.Joints.BallSocketJoint)Field(joint, "m_joint")).OffsetA, K.X);
             Assert.Empty(joints);
         }
+
+        [Fact]
+        public void MaterialToolAppliesTheSurfaceActivatedInTheEditor()
+        {
+            GameScreen game = TwoBlocksThenTool(K.Right, K.Right);
+            // Change Material; down past the three sliders to the grid, activate its third cell,
+            // then move the highlight on and leave with B without activating it.
+            Keys(K.Back, K.Down, K.Down, K.Down, K.Right, K.Right, K.Space, K.Right, K.Back, K.None);
+            PressAt(game.Scene.GetEntity(1).Position, K.Space);
+            Shapes.ShapeController shape = game.Scene.GetShape(game.Scene.GetEntity(1));
+            Assert.Equal(2, typeof(Shapes.ShapeController).GetField("m_RenderType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shape));
+        }
     }
 }

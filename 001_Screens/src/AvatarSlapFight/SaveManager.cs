@@ -97,9 +97,10 @@ namespace AvatarSlapFight
             IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication();
             if (isoStore.FileExists(filename))
             {
-                BinaryReader reader = new BinaryReader(isoStore.OpenFile(filename, FileMode.Open, FileAccess.Read));
-                scene.LoadData(reader);
-                reader.Close();
+                using (BinaryReader reader = new BinaryReader(isoStore.OpenFile(filename, FileMode.Open, FileAccess.Read)))
+                {
+                    scene.LoadData(reader);
+                }
             }
         }
 

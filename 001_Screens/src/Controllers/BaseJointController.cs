@@ -187,9 +187,13 @@ namespace Controllers
             m_motors[1].Settings.Servo.Goal = finalMove.Y;
             m_motors[2].Settings.Servo.Goal = finalMove.Z;
 
-            m_motors[0].Settings.VelocityMotor.GoalVelocity = finalMove.X;
-            m_motors[1].Settings.VelocityMotor.GoalVelocity = finalMove.Y;
-            m_motors[2].Settings.VelocityMotor.GoalVelocity = finalMove.Z;
+            // With no input at all the spin set by AddActivate is kept.
+            if (m_motorControllers.Count > 0 || finalMove != Vector3.Zero)
+            {
+                m_motors[0].Settings.VelocityMotor.GoalVelocity = finalMove.X;
+                m_motors[1].Settings.VelocityMotor.GoalVelocity = finalMove.Y;
+                m_motors[2].Settings.VelocityMotor.GoalVelocity = finalMove.Z;
+            }
         }
 
         public bool CheckRay(Ray r)

@@ -60,11 +60,11 @@ namespace Controllers
             if (m_goal.OrientationMatrix.Up.Y > 0.50f)
             {
                 // Forward is flattened onto the horizontal plane, so the inverse frame only
-                // removes heading.
+                // removes heading; the mass centre and the anchor are both measured in it.
                 forward.Y = 0.0f;
                 Matrix lookAtInv = Matrix.Invert(Matrix.CreateWorld(new Vector3(0,0,0), Vector3.Normalize(forward), new Vector3(0.0f, 1.0f, 0.0f)));
                 center = Vector3.Transform(center, lookAtInv);
-                pt = Vector3.Transform(pt, Quaternion.Inverse(m_goal.Orientation));
+                pt = Vector3.Transform(pt, lookAtInv);
                 float angle = VectorTools.GetAngleFromVector(new Vector2(center.X - pt.X, center.Y - pt.Y));
                 angle -= MathHelper.Pi / 2;
                 float ang = (angle) - m_motor2.Settings.Servo.Goal;
@@ -86,6 +86,7 @@ namespace Controllers
                 m_motor2.Settings.Servo.Goal += Math.Sign(ang) * gameTime.FractionOfSecond * 2.0f;
                 angle = VectorTools.GetAngleFromVector(new Vector2(center.Z - pt.Z, center.Y - pt.Y));
                 angle -= MathHelper.Pi / 2;
+                ang = angle - m_motor1.Settings.Servo.Goal;
                 m_motor1.Settings.Servo.Goal += Math.Sign(ang) * gameTime.FractionOfSecond * 2.0f;
             }
             else

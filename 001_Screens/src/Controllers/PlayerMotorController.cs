@@ -37,30 +37,29 @@ namespace Controllers
             switch(m_activator)
             {
                 case CONTROL_TYPES.A:
-                    // PressedButton is used here where PlayerVector3Tool uses HoldingButton, so a
-                    // button acts only on the frame it is pressed.
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.A) ? 1 : 0);
+                    // HoldingButton keeps the goal for as long as the button is held.
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.A) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.B:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.B) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.X:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.X) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.X) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.Y:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.Y) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.Y) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.LB:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.LeftShoulder) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.LeftShoulder) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.RB:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.RightShoulder) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.RightShoulder) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.LS:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.LeftStick) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.LeftStick) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.RS:
-                    val = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.RightStick) ? 1 : 0);
+                    val = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.RightStick) ? 1 : 0);
                     break;
                 case CONTROL_TYPES.LT:
                     val = ControlManager.TriggerVal(ControlManager.ActiveMenuIndex, Buttons.LeftTrigger)  ;

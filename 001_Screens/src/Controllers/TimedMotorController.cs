@@ -58,17 +58,22 @@ namespace Controllers
             m_iTimer += gameTime.ElapsedMilli;
             if (m_iTimer >= m_times.Last())
             {
-                // Wraps by subtracting one cycle only, so a frame longer than a full cycle can
-                // leave the timer past the end and no goal is set that frame.
-                m_iTimer -= m_times.Last();
+                // Whole cycles are taken off, so even a frame longer than a full cycle lands
+                // inside it.
+                m_iTimer %= System.Math.Max(1, m_times.Last());
             }
             for (int i = 0; i < m_times.Count; i++)
             {
                 if(m_iTimer < m_times[i])
                 {
                     // Linear blend between the two keyframes around the timer; with states (0, 0)
-                    // and (1000, 2), a timer of 250 gives t = 0.25 and angle 0.5. If the timer is
-                    // below the first time, i is 0 and i - 1 is out of range.
+                    // and (1000, 2), a timer of 250 gives t = 0.25 and angle 0.5. Below the first
+                    // time the first angle holds.
+                    if (i == 0)
+                    {
+                        m_motor.Settings.Servo.Goal = m_angles[0];
+                        break;
+                    }
                     float t =(float)(m_iTimer - m_times[i - 1]) / (float)(m_times[i] - m_times[i - 1]);
 
                     float angle = m_angles[i - 1] + t * (m_angles[i] - m_angles[i - 1]);

@@ -11,7 +11,7 @@ namespace Controllers
     public class TimedVector3Tool
     {
         /// <summary>
-        /// Milliseconds into the current cycle; wraps back toward zero once it passes the last
+        /// Milliseconds into the current cycle; wraps back into the cycle once it passes the last
         /// keyframe time.
         /// </summary>
         int m_iTimer;
@@ -49,9 +49,9 @@ namespace Controllers
             m_iTimer += gameTime.ElapsedMilli;
             if (m_iTimer >= m_times.Last())
             {
-                // Only one cycle is subtracted, so a frame longer than the whole cycle can leave
-                // the timer past the end and return a zero vector.
-                m_iTimer -= m_times.Last();
+                // Whole cycles are taken off, so even a frame longer than the cycle lands inside
+                // it (with only the seed keyframe the timer stays at 0).
+                m_iTimer %= System.Math.Max(1, m_times.Last());
             }
 
             for (int i = 0; i < m_times.Count; ++i)
@@ -65,7 +65,7 @@ namespace Controllers
                 }
             }
 
-            // Reached when only the seed keyframe exists or the timer is still past the last time.
+            // Reached when only the seed keyframe exists.
             return new Vector3();
         }
     }

@@ -100,8 +100,8 @@ namespace Menu
         }
         /// <summary>
         /// Rows 0 to 2 are the sliders and rows 3 to 6 are the grid, so m_iYSel - m_sliders.Count
-        /// picks the grid row; Activate moves the material marker only when a grid cell is
-        /// selected.
+        /// picks the grid row; Activate moves the material marker and sets the surface only when a
+        /// grid cell is selected.
         /// </summary>
         public void HandleInput(TimeTracker gameTime)
         {
@@ -110,6 +110,9 @@ namespace Menu
                 // Grid lists are indexed [column][row], matching the i*80 x offset and j*80 y
                 // offset set in the constructor.
                 m_selectedMaterial.Position = m_selectionTypes[m_iXSel][m_iYSel - m_sliders.Count].Position;
+                // Icon index is column plus four times row; column 2 on the second grid row gives
+                // 2 + 4 * 1 = 6.
+                m_iSelectedIcon = m_iXSel + m_selectionTypes.Count * (m_iYSel - m_sliders.Count);
             }
             if (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B))
             {
@@ -122,9 +125,6 @@ namespace Menu
             else
             {
                 m_selector.Position = m_selectionTypes[m_iXSel][m_iYSel - m_sliders.Count].Position;
-                // Icon index is column plus four times row; column 2 on the second grid row gives
-                // 2 + 4 * 1 = 6.
-                m_iSelectedIcon = m_iXSel + m_selectionTypes.Count * (m_iYSel - m_sliders.Count);
             }
             if (ControlManager.PressedDown(ControlManager.ActiveMenuIndex))
             {

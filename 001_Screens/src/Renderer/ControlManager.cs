@@ -138,6 +138,14 @@ namespace Renderer
         }
 
         /// <summary>
+        /// True on the frame the button was let go.
+        /// </summary>
+        public static bool ReleasedButton(int index, Buttons button)
+        {
+            return IsValid(index) && !IsDown(m_current[index], button) && IsDown(m_previous[index], button);
+        }
+
+        /// <summary>
         /// True while the button is held.
         /// </summary>
         public static bool HoldingButton(int index, Buttons button)

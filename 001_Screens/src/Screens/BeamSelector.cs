@@ -78,9 +78,11 @@ namespace Screens
             var scale = new Vector3(.3f, (DestTarget - SourceTarget).Length(),.3f);
             
             // Rotates the cylinder's up axis onto the beam direction; when the beam points
-            // straight up or down the cross product is zero and normalising it gives no usable
-            // axis.
-            Matrix rotToDir = Matrix.CreateScale(scale) * Matrix.CreateFromAxisAngle(Vector3.Normalize(Vector3.Cross(Vector3.Up, DestTarget - SourceTarget)), (float)Math.Acos((Vector3.Dot(Vector3.Up, Vector3.Normalize(DestTarget - SourceTarget)))))
+            // straight up or down (or has no length) the cross product is zero, so it turns about
+            // X instead, half a turn when it points down.
+            Vector3 axis = Vector3.Cross(Vector3.Up, DestTarget - SourceTarget);
+            float angle = axis == Vector3.Zero ? (DestTarget.Y < SourceTarget.Y ? MathHelper.Pi : 0) : (float)Math.Acos((Vector3.Dot(Vector3.Up, Vector3.Normalize(DestTarget - SourceTarget))));
+            Matrix rotToDir = Matrix.CreateScale(scale) * Matrix.CreateFromAxisAngle(axis == Vector3.Zero ? Vector3.Right : Vector3.Normalize(axis), angle)
                  *Matrix.CreateTranslation(pos);
             m_worldMatrix = rotToDir;
         }

@@ -178,7 +178,8 @@ namespace Screens
 
             foreach (byte id in m_players.Keys)
             {
-                if (DrawOthers || m_players[id] == m_player)
+                // A play-mode screen maps its own gamer to no player.
+                if ((DrawOthers || m_players[id] == m_player) && m_players[id] != null)
                 {
                     m_players[id].Draw(gameTime);
                 }
@@ -340,28 +341,31 @@ namespace Screens
             // NETWORK
             if (this.m_networkSession != null)
             {
-                // SEND
-                m_packetWriter.Write(ComposeFlagData(m_networkSession.IsHost, m_player.HasAdvancedProperties, m_scene.HasObjectData, m_scene.HasLockData, m_scene.HasCreationData, m_scene.HasObjPropertyData, m_player.InPilotMode, m_scene.HasObjectOwnershipData));
-
-                bool containsSignificantData = m_player.WriteState(m_packetWriter);
-
-                containsSignificantData |= m_player.WriteAdvancedProperties(m_packetWriter, m_networkSession.IsHost);
-                containsSignificantData |= m_scene.WriteObjectData(m_packetWriter, m_networkSession.IsHost);
-                containsSignificantData |= m_scene.WriteLockData(m_packetWriter, m_networkSession.IsHost);
-                containsSignificantData |= m_scene.WriteCreationData(m_packetWriter, m_networkSession.IsHost);
-                containsSignificantData |= m_scene.WriteObjPropertyData(m_packetWriter, m_networkSession.IsHost);
-                containsSignificantData |= m_player.WritePilotData(m_packetWriter, m_networkSession.IsHost);
-                containsSignificantData |= m_scene.WriteOwnershipData(m_packetWriter, m_networkSession.IsHost);
-
-                foreach (LocalNetworkGamer gamer in m_networkSession.LocalGamers)
+                // SEND (a play-mode screen has no editing player, so it sends nothing)
+                if (m_player != null)
                 {
-                    if (containsSignificantData)
+                    m_packetWriter.Write(ComposeFlagData(m_networkSession.IsHost, m_player.HasAdvancedProperties, m_scene.HasObjectData, m_scene.HasLockData, m_scene.HasCreationData, m_scene.HasObjPropertyData, m_player.InPilotMode, m_scene.HasObjectOwnershipData));
+
+                    bool containsSignificantData = m_player.WriteState(m_packetWriter);
+
+                    containsSignificantData |= m_player.WriteAdvancedProperties(m_packetWriter, m_networkSession.IsHost);
+                    containsSignificantData |= m_scene.WriteObjectData(m_packetWriter, m_networkSession.IsHost);
+                    containsSignificantData |= m_scene.WriteLockData(m_packetWriter, m_networkSession.IsHost);
+                    containsSignificantData |= m_scene.WriteCreationData(m_packetWriter, m_networkSession.IsHost);
+                    containsSignificantData |= m_scene.WriteObjPropertyData(m_packetWriter, m_networkSession.IsHost);
+                    containsSignificantData |= m_player.WritePilotData(m_packetWriter, m_networkSession.IsHost);
+                    containsSignificantData |= m_scene.WriteOwnershipData(m_packetWriter, m_networkSession.IsHost);
+
+                    foreach (LocalNetworkGamer gamer in m_networkSession.LocalGamers)
                     {
-                        gamer.SendData(m_packetWriter, SendDataOptions.Reliable);
-                    }
-                    else
-                    {
-                        gamer.SendData(m_packetWriter, SendDataOptions.None);
+                        if (containsSignificantData)
+                        {
+                            gamer.SendData(m_packetWriter, SendDataOptions.Reliable);
+                        }
+                        else
+                        {
+                            gamer.SendData(m_packetWriter, SendDataOptions.None);
+                        }
                     }
                 }
 
@@ -546,9 +550,11 @@ namespace Screens
                 return;
             }
             System.IO.StreamReader stream = new System.IO.StreamReader(GameStartMenu.LastFileLoaded);
-            System.IO.BinaryReader reader = new System.IO.BinaryReader(stream.BaseStream);
-            screen.m_scene.LoadData(reader);
-            reader.Close();
+            // The file is closed even when a broken level stops LoadData.
+            using (System.IO.BinaryReader reader = new System.IO.BinaryReader(stream.BaseStream))
+            {
+                screen.m_scene.LoadData(reader);
+            }
         }
 
         public void Exit()

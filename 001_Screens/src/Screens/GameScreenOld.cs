@@ -125,6 +125,7 @@ namespace Screens
         //a data structure for the blocks created since the last time this was synced
         List<int> m_newCreationIDs;
         List<Vector3> m_newCreationPos;
+        List<ENT_TYPES> m_newCreationTypes;
 
         // The avatar used for the next created doll
         private AvatarHandler m_avaHandler;
@@ -148,6 +149,7 @@ namespace Screens
 
             m_newCreationIDs = new List<int>();
             m_newCreationPos = new List<Vector3>();
+            m_newCreationTypes = new List<ENT_TYPES>();
 
             // The little white center mark-thingy
             m_sprCenter = TextureContainer.GetSprite("images/whitesquare", SceneRenderer.GetScreenDim() / 2, 1);
@@ -392,12 +394,15 @@ namespace Screens
                 BinaryReader br = null;
 
                 
-                // This throws if no save has been written yet.
-                br = new BinaryReader(m_myfile.OpenFile("BlockProps", FileMode.Open, FileAccess.Read));
-                
-                LoadState(br);
+                // Nothing is loaded until a save has been written.
+                if (m_myfile.FileExists("BlockProps"))
+                {
+                    br = new BinaryReader(m_myfile.OpenFile("BlockProps", FileMode.Open, FileAccess.Read));
 
-                br.Close();
+                    LoadState(br);
+
+                    br.Close();
+                }
             }
             if (ControlManager.KeyPressed(Keys.S))
             {
@@ -577,9 +582,9 @@ namespace Screens
             if (bHit)
             {
                 EntityCollidable pHit = rc.HitObject as EntityCollidable;
-                // Hits on anything other than an entity make pHit null. Every non-ground entity
-                // hit is expected to be in the shape map.
-                if (pHit.Entity != m_sim.Ground)
+                // Hits on anything other than an entity make pHit null. The player reps are not in
+                // the shape map, so they cannot be grabbed.
+                if (pHit.Entity != m_sim.Ground && m_shapeMap.ContainsKey(pHit.Entity))
                 {
                     lastCreated = pHit.Entity;
                     // The mass of 10 is applied again in case the block had been made kinematic.
@@ -681,7 +686,7 @@ namespace Screens
             if (bHit)
             {
                 EntityCollidable pHit = rc.HitObject as EntityCollidable;
-                if (pHit.Entity != m_sim.Ground)
+                if (pHit.Entity != m_sim.Ground && m_shapeMap.ContainsKey(pHit.Entity))
                 {
                     m_shapeMap[pHit.Entity].ChangeColor(
                         new Color(RandomGen.GetRandInt(0, 255), RandomGen.GetRandInt(0, 255),
@@ -748,6 +753,9 @@ namespace Screens
                 // player. Shapes built from a received packet pass null, so they are not echoed
                 // back.
                 returnMe.AddShapes(m_shapeMap, m_entityIDs, m_IDentities, m_newCreationIDs, m_newCreationPos);
+                // Each staged part carries its shape's type, so the other side builds the same shape.
+                while (m_newCreationTypes.Count < m_newCreationIDs.Count)
+                    m_newCreationTypes.Add(entityType);
             }
             else //make sure we don't accidentally overwrite stuff
             {
@@ -760,6 +768,7 @@ namespace Screens
             {
                 m_newCreationIDs.Clear();
                 m_newCreationPos.Clear();
+                m_newCreationTypes.Clear();
             }
 
             return returnMe;
@@ -903,8 +912,8 @@ namespace Screens
             
             //update staging data
             int numStaging = reader.ReadInt32();
-            //each staged entry is an id (4 bytes) and a position (12 bytes)
-            if (numStaging < 0 || numStaging > (reader.Length - reader.Position) / 16)
+            //each staged entry is an id (4 bytes), a position (12 bytes) and a type (4 bytes)
+            if (numStaging < 0 || numStaging > (reader.Length - reader.Position) / 20)
             {
                 return;
             }
@@ -912,6 +921,7 @@ namespace Screens
             {
                 int id = reader.ReadInt32();
                 Vector3 stagedPos = reader.ReadVector3();
+                ENT_TYPES stagedType = (ENT_TYPES)reader.ReadInt32();
 
                 // An ID already mapped is skipped, so a repeated creation entry never makes a
                 // second block.
@@ -928,7 +938,7 @@ namespace Screens
                 ShapeController.EntID = id;
                 
                 //create the new block (knows about the ID now)
-                GenerateBlock(stagedPos, ENT_TYPES.CUBE, false);
+                GenerateBlock(stagedPos, stagedType, false);
                 
                 //set the ID back, don't want to break host order
                 ShapeController.EntID = oldID;
@@ -1034,17 +1044,19 @@ namespace Screens
             
             //write what we staged since the last time
             writer.Write(m_newCreationIDs.Count);
-            // Each creation is written as an ID and a position, 16 bytes per entry, which is the
-            // size ReadData checks for. The lists are then cleared so each creation is sent only
-            // once.
+            // Each creation is written as an ID, a position and a type, 20 bytes per entry, which
+            // is the size ReadData checks for. The lists are then cleared so each creation is sent
+            // only once.
             for (int i = 0; i < m_newCreationIDs.Count; i++)
             {
                 writer.Write(m_newCreationIDs[i]);
                 writer.Write(m_newCreationPos[i]);
+                writer.Write((int)m_newCreationTypes[i]);
             }
             //clean it out
             m_newCreationIDs.Clear();
             m_newCreationPos.Clear();
+            m_newCreationTypes.Clear();
 
             //write our grab data
 
@@ -1178,6 +1190,13 @@ namespace Screens
         {
             //read in how many blocks are in there
             int numBlocks = reader.ReadInt32();
+
+            // The saved blocks replace the ones in the world, with their joints.
+            ClearState();
+            foreach (ShapeController shape in m_shapes)
+                shape.Clean(m_sim, m_shapeMap);
+            m_shapes.Clear();
+            m_joints.Clear();
 
             //for each of the blocks, generate a new block with the specified parameters
             for (int i = 0; i < numBlocks; i++)

@@ -104,11 +104,11 @@ namespace Screens
         {
             LastFileLoaded = fileName;
             System.IO.StreamReader reader = new System.IO.StreamReader(fileName);
-            System.IO.BinaryReader bread = new System.IO.BinaryReader(reader.BaseStream);
-
-            new GameScreen(currentSimulation, null, true, m_playerAva, levelNum).Scene.LoadData(bread);
-
-            bread.Close();
+            // The file is closed even when a broken level stops LoadData.
+            using (System.IO.BinaryReader bread = new System.IO.BinaryReader(reader.BaseStream))
+            {
+                new GameScreen(currentSimulation, null, true, m_playerAva, levelNum).Scene.LoadData(bread);
+            }
         }
 
         public void LoadLevel()

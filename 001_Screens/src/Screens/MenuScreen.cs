@@ -151,7 +151,8 @@ namespace Screens
             try
             {
                 // System link session for up to 4 local gamers and 16 in total; a failure is shown
-                // as the error text rather than thrown.
+                // as the error text rather than thrown. A session made before is left first.
+                LeaveSession();
                 networkSession = NetworkSession.Create(NetworkSessionType.SystemLink, 4, 16);
 
                 HookSessionEvents();
@@ -171,6 +172,8 @@ namespace Screens
         {
             try
             {
+                // A session made before is left first.
+                LeaveSession();
                 // Only the first session found is joined; the collection is disposed after
                 // joining, which the session itself does not depend on.
                 using (AvailableNetworkSessionCollection availableSessions = NetworkSession.Find(NetworkSessionType.SystemLink, 4, null))
@@ -189,6 +192,15 @@ namespace Screens
             catch (Exception e)
             {
                 errorMessage =  e.Message;
+            }
+        }
+
+        void LeaveSession()
+        {
+            if (networkSession != null)
+            {
+                networkSession.Dispose();
+                networkSession = null;
             }
         }
 

@@ -283,9 +283,13 @@ namespace Screens
                     //Remove the grab on the grab mover's entity then apply the grab on the new entity
                     if (m_grabRotator.IsUpdating)
                     {
-                        // When the held entity changes, the old grab is cleared first. The same id
-                        // keeps the current grab without re-enabling it.
-                        if (m_screen.Scene.GetEntity(i) != m_grabMover.Entity) DisableGrabControls();
+                        // When the held entity changes, the old one is dropped first, as id 0 does.
+                        // The same id keeps the current grab without re-enabling it.
+                        if (m_screen.Scene.GetEntity(i) != m_grabMover.Entity)
+                        {
+                            m_screen.Scene.GetShape(m_grabMover.Entity).OnDrop(m_grabMover.Entity);
+                            DisableGrabControls();
+                        }
                     }
 
                     if (!m_grabRotator.IsUpdating)

@@ -270,6 +270,9 @@ namespace Screens
             {
                 DropBlock();
             }
+            // A trigger let go in another tool is never seen by the rotate or scale menu.
+            m_bRotateMode = false;
+            m_bScaleMode = false;
         }
 
         private void JoinBlock()
@@ -419,6 +422,7 @@ namespace Screens
                             && e != m_sim.Ground)
                 {
                     m_entityBuffer = e;
+                    m_positionBuffer = v;
 
                     int id = m_scene.GetEntityID(e);
                     m_screen.AcquireLock(id, RealWeldBlock);
@@ -430,10 +434,12 @@ namespace Screens
         private void RealWeldBlock()
         {
 
-            // Same two-step pattern as joining; the first pick waits for a second.
+            // Same two-step pattern as joining; the first pick waits for a second, and keeps its hit
+            // point in case it finishes as a join.
             if (m_savedEntity1 == null)
             {
                 m_savedEntity1 = m_entityBuffer;
+                m_savedPosition1 = m_positionBuffer;
             }
             else
             {
@@ -544,6 +550,11 @@ namespace Screens
         /// </summary>
         private void AddBlock()
         {
+            // A grab waiting for its lock would take the hand from the new block.
+            if (m_screen.IsWaitingLock())
+            {
+                return;
+            }
             if (m_heldEntity != null)
             {
                 DropBlock();

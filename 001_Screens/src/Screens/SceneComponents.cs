@@ -267,6 +267,9 @@ namespace Screens
                 }
                 RemoveWelds(entities[i]);
                 m_ownershipManager.RemoveObject(m_IDentities[entities[i]]);
+                // Its ids no longer name an entity.
+                m_entityIDs.Remove(m_IDentities[entities[i]]);
+                m_IDentities.Remove(entities[i]);
             }
             shape.Clean(m_sim, m_shapeMap);
             m_shapes.Remove(shape);

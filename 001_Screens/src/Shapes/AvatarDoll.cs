@@ -379,6 +379,13 @@ namespace Shapes
             }
             #endregion
 
+            // The placeholder box made before the avatar was ready leaves the space and the drawer.
+            foreach (BEPUphysics.Entities.Entity placeholder in m_entities)
+            {
+                m_world.Space.Remove(placeholder);
+                m_world.Game.ModelDrawer.Remove(placeholder);
+            }
+
             // From here m_entities is the doll's box list. Index order matches construction order.
             m_entities = components;
 
@@ -546,7 +553,8 @@ namespace Shapes
             Matrix matBntoLHand = Matrix.Identity;
             Matrix matBntoRHand = Matrix.Identity;
 
-            if (m_bHasHands)
+            // The arms and hands exist only once the doll is built.
+            if (m_bHasHands && m_bLoaded)
             {
                 // calculate lower arm to hand
                 matBntoLHand = AngleBetween(leftArmLower.OrientationMatrix, leftHand.OrientationMatrix);

@@ -47,8 +47,8 @@ namespace Shapes
             m_particlePositions = new List<Vector3>();
             m_particleVels = new List<Vector3>();
             m_particleScales = new List<float>();
-            // Particles all start at the spawn position and fly out on a random horizontal heading
-            // at speed 8 with an upward speed of 8 to 14.
+            // Particles start where the sphere is hit and fly out on a random horizontal heading at
+            // speed 8 with an upward speed of 8 to 14.
             for (int i = 0; i < 30; i++)
             {
                 m_particlePositions.Add(pos);
@@ -107,6 +107,7 @@ namespace Shapes
                 for (int i = 0; i < m_particleScales.Count; i++)
                 {
                     m_particleScales[i] = ((Sphere)m_entities[0]).Radius;
+                    m_particlePositions[i] = m_entities[0].Position;
                 }
             }
         }

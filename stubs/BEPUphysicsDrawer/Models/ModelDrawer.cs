@@ -17,5 +17,13 @@ namespace BEPUphysicsDrawer.Models
             m_displayed.Add(objectToDisplay);
             return objectToDisplay;
         }
+
+        /// <summary>
+        /// Stops displaying an object added before.
+        /// </summary>
+        public void Remove(object objectToRemove)
+        {
+            m_displayed.Remove(objectToRemove);
+        }
     }
 }

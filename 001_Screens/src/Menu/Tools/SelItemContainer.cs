@@ -39,6 +39,8 @@ namespace Menu.Tools
             // The index must be in range.
             Height -= m_HeldItems[index].Height;
             m_HeldItems.RemoveAt(index);
+            // Focus on the removed last row moves to the new last row.
+            m_iInnerIndex = Math.Min(m_iInnerIndex, Math.Max(0, m_HeldItems.Count - 1));
         }
 
         public override void HandleInput(TimeTracker gameTime)
@@ -76,12 +78,13 @@ namespace Menu.Tools
                             MoveUp = true;
                         }
                     }
-                    // B leaves the container and resets focus to its first row.
-                    if (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B))
-                    {
-                        m_iInnerIndex = 0;
-                        IsInside = false;
-                    }
+                }
+                // B leaves the container and resets focus to its first row. With a nested
+                // container in focus the press is that container's, so only the innermost leaves.
+                else if (!(m_HeldItems[m_iInnerIndex] is SelItemContainer) && ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B))
+                {
+                    m_iInnerIndex = 0;
+                    IsInside = false;
                 }
             }
             else
