@@ -127,10 +127,10 @@ namespace AvatarSlapFight
             //Use the right stick to change the yaw and pitch
 
             //view rotation
-            yaw -= ControlManager.RightStick(ControlManager.ActiveMenuIndex).X * 1.5f * gameTime.FractionOfSecond;
-            // These write the fields directly and skip the property clamps; the clamp on pitch
-            // does not run here, and the matrix below still reads Yaw and Pitch.
-            pitch += ControlManager.RightStick(ControlManager.ActiveMenuIndex).Y * -1.5f * gameTime.FractionOfSecond;
+            Yaw -= ControlManager.RightStick(ControlManager.ActiveMenuIndex).X * 1.5f * gameTime.FractionOfSecond;
+            // These go through the properties, so yaw wraps and pitch stays short of straight up
+            // or down.
+            Pitch += ControlManager.RightStick(ControlManager.ActiveMenuIndex).Y * -1.5f * gameTime.FractionOfSecond;
 
             //move straight
             float moveSpeed = Speed * gameTime.FractionOfSecond;

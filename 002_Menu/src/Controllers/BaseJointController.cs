@@ -60,9 +60,9 @@ namespace Controllers
             // a quarter turn about Y in the XZ plane.
             m_motors[0] = new RevoluteMotor(m_joint.ConnectionA, m_joint.ConnectionB, diff);
             m_motors[1] = new RevoluteMotor(m_joint.ConnectionA, m_joint.ConnectionB, new Vector3(0,1,0));
-            // With diff = (1,0,0) this axis is (0,0,1); with a vertical diff it is the zero
-            // vector.
-            m_motors[2] = new RevoluteMotor(m_joint.ConnectionA, m_joint.ConnectionB, new Vector3(-diff.Z, 0, diff.X));
+            // With diff = (1,0,0) this axis is (0,0,1); a vertical diff has no turn in the XZ
+            // plane, so the X axis is used instead.
+            m_motors[2] = new RevoluteMotor(m_joint.ConnectionA, m_joint.ConnectionB, diff.X == 0 && diff.Z == 0 ? new Vector3(1, 0, 0) : new Vector3(-diff.Z, 0, diff.X));
 
             m_angleMotor = new AngularMotor(m_joint.ConnectionA, m_joint.ConnectionB);
             m_angleMotor.Settings.MaximumForce = 400;
@@ -109,9 +109,13 @@ namespace Controllers
             m_motors[1].Settings.Servo.Goal = curStatus.Y;
             m_motors[2].Settings.Servo.Goal = curStatus.Z;
 
-            m_motors[0].Settings.VelocityMotor.GoalVelocity = curStatus.X;
-            m_motors[1].Settings.VelocityMotor.GoalVelocity = curStatus.Y;
-            m_motors[2].Settings.VelocityMotor.GoalVelocity = curStatus.Z;
+            // With no input at all the spin set by AddActivate is kept.
+            if (m_motorControllers.Count > 0 || curStatus != Vector3.Zero)
+            {
+                m_motors[0].Settings.VelocityMotor.GoalVelocity = curStatus.X;
+                m_motors[1].Settings.VelocityMotor.GoalVelocity = curStatus.Y;
+                m_motors[2].Settings.VelocityMotor.GoalVelocity = curStatus.Z;
+            }
         }
 
         public bool CheckRay(Ray r)

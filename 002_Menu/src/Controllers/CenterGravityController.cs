@@ -58,11 +58,11 @@ namespace Controllers
             // Otherwise motor2's goal is reset to 0.
             if (m_goal.OrientationMatrix.Up.Y > 0.5f)
             {
-                // Dropping Y leaves a yaw-only frame, so the mass centre is measured without the
-                // goal's tilt.
+                // Dropping Y leaves a yaw-only frame, so the mass centre and the anchor are
+                // measured without the goal's tilt.
                 forward.Y = 0;
                 Vector3 goalPos = Vector3.Transform(totalWeightedPosition, Matrix.Invert(Matrix.CreateWorld(new Vector3(), Vector3.Normalize(forward), new Vector3(0, 1, 0))));
-                axis = Vector3.Transform(axis, Quaternion.Inverse(m_goal.Orientation));
+                axis = Vector3.Transform(axis, Matrix.Invert(Matrix.CreateWorld(new Vector3(), Vector3.Normalize(forward), new Vector3(0, 1, 0))));
                 float angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(goalPos.X - axis.X, goalPos.Y - axis.Y));
                 angleNow -= MathHelper.PiOver2;
                 float diff = angleNow - m_motor2.Settings.Servo.Goal;
@@ -82,6 +82,7 @@ namespace Controllers
 
                 angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(goalPos.Z - axis.Z, goalPos.Y - axis.Y));
                 angleNow -= MathHelper.PiOver2;
+                diff = angleNow - m_motor1.Settings.Servo.Goal;
                 m_motor1.Settings.Servo.Goal = m_motor1.Settings.Servo.Goal + Math.Sign(diff) * gameTime.FractionOfSecond * 2;
             }
             else

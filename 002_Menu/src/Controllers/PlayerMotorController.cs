@@ -43,42 +43,42 @@ namespace Controllers
             {
                 case CONTROL_TYPES.A:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.A) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.A) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.B:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.B) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.X:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.X) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.X) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.Y:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.Y) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.Y) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.LB:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.LeftShoulder) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.LeftShoulder) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.RB:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.RightShoulder) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.RightShoulder) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.LS:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.LeftStick) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.LeftStick) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.RS:
                     {
-                        percent = ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.RightStick) ? 1 : 0;
+                        percent = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.RightStick) ? 1 : 0;
                         break;
                     }
                 case CONTROL_TYPES.LT:

@@ -32,14 +32,20 @@ namespace Controllers
         public void Update(TimeTracker gameTime)
         {
             m_iTimer += gameTime.ElapsedMilli;
-            // The timer wraps at the last keyframe, so the sequence repeats. Last() throws if no
-            // state has been added.
+            // The timer wraps at the last keyframe by whole cycles, so the sequence repeats. Last()
+            // throws if no state has been added.
             if (m_iTimer >= m_times.Last())
-                m_iTimer -= m_times.Last();
+                m_iTimer %= System.Math.Max(1, m_times.Last());
             for (int i = 0; i < m_times.Count; i++)
             {
                 if (m_iTimer < m_times[i])
                 {
+                    // Below the first keyframe the first angle holds.
+                    if (i == 0)
+                    {
+                        m_motor.Settings.Servo.Goal = m_angles[0];
+                        break;
+                    }
                     // Interpolation is linear between the surrounding keyframes. With times 0,
                     // 1000, 2000, angles 0, 1, 0.5 and a timer of 1500, interp is 0.5 and the goal
                     // is 0.75.

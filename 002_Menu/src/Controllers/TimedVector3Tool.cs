@@ -31,10 +31,10 @@ namespace Controllers
         }
         public Vector3 GetVal(TimeTracker gameTime) {
             m_iTimer += gameTime.ElapsedMilli;
-            // Wraps one cycle per call; with keys 0, 500, 800 and timer 900 it becomes 100. The
-            // wrap also ensures the search below finds a later key.
+            // Wraps by whole cycles; with keys 0, 500, 800 and timer 900 it becomes 100, and 1700
+            // also becomes 100. The wrap also ensures the search below finds a later key.
             if(m_iTimer >= m_times.Last<int>()){
-                m_iTimer -= m_times.Last<int>();
+                m_iTimer %= System.Math.Max(1, m_times.Last<int>());
             }
             for (int i = 0; i < m_times.Count; i++) {
                 if (m_iTimer < m_times[i]) {

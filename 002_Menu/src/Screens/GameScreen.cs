@@ -363,6 +363,9 @@ namespace Screens
             {
                 DropBlock();
             }
+            // A trigger let go in another tool is never seen by the rotate or scale menu.
+            m_bRotateMode = false;
+            m_bScaleMode = false;
         }
         //HANDLE MENU STUFF
         public void NextTool()
@@ -524,6 +527,8 @@ namespace Screens
                     if (m_weld1 == null)
                     {
                         m_weld1 = col.Entity;
+                        // Kept in case the pick finishes as a join.
+                        m_joinPos1 = result.HitData.Location;
                     }
                     else //do the second one and reset the dependency's assignment to null
                     {

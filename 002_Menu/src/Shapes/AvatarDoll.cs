@@ -307,6 +307,12 @@ namespace Shapes
             axis = c1.Position + new Vector3((iKneeToAnkleWidth + 0.5f) / 2, 0, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
             
+            // The placeholder box made before the avatar was ready leaves the space and the drawer.
+            foreach (BEPUphysics.Entities.Entity placeholder in m_entities)
+            {
+                m_world.Space.Remove(placeholder);
+                m_world.Game.ModelDrawer.Remove(placeholder);
+            }
             //show joints after all objects are made and added
             this.m_entities = entities;
             foreach (BEPUphysics.Entities.Entity entity in m_entities)

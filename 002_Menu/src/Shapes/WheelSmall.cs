@@ -67,8 +67,10 @@ namespace Shapes
             if (hitSomething)
             {
                 // The hit may not be an entity, such as static geometry, in which case the cast
-                // gives null.
+                // gives null and the wheel is not attached.
                 BEPUphysics.Collidables.MobileCollidables.EntityCollidable collidable = result.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable;
+                if (collidable == null)
+                    return;
                 Vector3 location = result.HitData.Location;
                 // The hinge is placed at the hit point and turns about the dropped entity's down
                 // axis.

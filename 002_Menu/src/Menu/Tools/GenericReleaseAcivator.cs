@@ -10,7 +10,7 @@ namespace Menu.Tools
         public delegate void PressActivator();
         Buttons button;
         PressActivator activator;
-        
+        bool m_bHeld;
 
         public GenericReleaseAcivator(
             GameScreen screen, Buttons b, PressActivator activate)
@@ -28,12 +28,14 @@ namespace Menu.Tools
 
         public override void HandleInput(TimeTracker gameTime)
         {
-            // This fires on every frame the button is not held, not only on the frame it is
-            // released.
-            if (!ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, button))
+            // Fires once when the button is let go: on the frame it is released, or on the first
+            // frame this item is handled after it was last seen held (as after a pause).
+            bool held = ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, button);
+            if (!held && (m_bHeld || ControlManager.ReleasedButton(ControlManager.ActiveMenuIndex, button)))
             {
                 activator();
             }
+            m_bHeld = held;
         }
 
     }

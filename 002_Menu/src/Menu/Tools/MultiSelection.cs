@@ -53,6 +53,7 @@ namespace Menu.Tools
                     m_spr.SurfaceScale = new Vector2(200, 30);
                     // Centres the 200 x 30 highlight on the selected row.
                     m_spr.Position = pos + m_spr.SurfaceScale / 2f;
+                    m_spr.Draw(gameTime);
                 }
                 SceneRenderer.DrawString(fonts.Arial, m_text[i], pos, Color.Black, 1000);
                 pos += new Vector2(0, 30);

@@ -60,6 +60,8 @@ namespace Menu.Tools
         {
             Height -= m_HeldItems[index].Height;
             m_HeldItems.RemoveAt(index);
+            // Focus on the removed last row moves to the new last row.
+            m_iInnerIndex = Math.Min(m_iInnerIndex, Math.Max(0, m_HeldItems.Count - 1));
         }
 
         public override void HandleInput(TimeTracker gameTime)
