@@ -61,8 +61,9 @@ namespace Controllers
                 // Dropping Y leaves a yaw-only frame, so the mass centre and the anchor are
                 // measured without the goal's tilt.
                 forward.Y = 0;
-                Vector3 goalPos = Vector3.Transform(totalWeightedPosition, Matrix.Invert(Matrix.CreateWorld(new Vector3(), Vector3.Normalize(forward), new Vector3(0, 1, 0))));
-                axis = Vector3.Transform(axis, Matrix.Invert(Matrix.CreateWorld(new Vector3(), Vector3.Normalize(forward), new Vector3(0, 1, 0))));
+                Matrix yawInv = Matrix.Invert(Matrix.CreateWorld(new Vector3(), Vector3.Normalize(forward), new Vector3(0, 1, 0)));
+                Vector3 goalPos = Vector3.Transform(totalWeightedPosition, yawInv);
+                axis = Vector3.Transform(axis, yawInv);
                 float angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(goalPos.X - axis.X, goalPos.Y - axis.Y));
                 angleNow -= MathHelper.PiOver2;
                 float diff = angleNow - m_motor2.Settings.Servo.Goal;
