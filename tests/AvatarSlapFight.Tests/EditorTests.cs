@@ -88,6 +88,15 @@ namespace AvatarSlapFight.Tests
                 Play.Frame(m_game, K.E, K.W);
             Keys(K.None, K.X);
             Assert.Equal(0, ShapeCount(game.Scene));
+
+            // Change Tool while the trigger holds scale mode, then back to Create: the next block
+            // is held in the holding menu, not in scale mode.
+            Keys(K.Space);
+            Play.Frame(m_game, K.E);
+            Play.Frame(m_game, K.E, K.Right);
+            Keys(K.None, K.Left);
+            Play.Frame(m_game, K.Space);
+            Assert.False((bool)typeof(PlayerTools).GetField("m_bScaleMode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.PlayerTools));
             Play.Frames(m_game, 40);
         }
 
