@@ -1116,7 +1116,7 @@ namespace Screens
                 {
                     if (m_bReleaseLocks)
                     {
-                        writer.Write((int)0);
+                        writer.Write(0);
                     }
                     else
                     {
@@ -1202,7 +1202,7 @@ namespace Screens
                     for (int i = 0; i < numGranted; i++)
                     {
                         byte grantedPlayer = reader.ReadByte();
-                        int grantedID = (int)reader.ReadInt32();
+                        int grantedID = reader.ReadInt32();
                         if (grantedPlayer == myID)
                         {
                             if (m_iRequestedLock == grantedID)
@@ -1219,7 +1219,7 @@ namespace Screens
                     for (int i = 0; i < numDenied; i++)
                     {
                         byte deniedPlayer = reader.ReadByte();
-                        int deniedID = (int)reader.ReadInt32();
+                        int deniedID = reader.ReadInt32();
                         if (deniedPlayer == myID)
                         {
                             if (m_iRequestedLock == deniedID)
@@ -1266,13 +1266,13 @@ namespace Screens
 
         public void ReadCreationData(PacketReader reader, bool isHost, byte playerID)
         {
-            int numCreations = (int)reader.ReadByte();
+            int numCreations = reader.ReadByte();
 
             quickList.Clear();
 
             for (int i = 0; i < numCreations; i++)
             {
-                quickList.Add((int)reader.ReadByte());
+                quickList.Add(reader.ReadByte());
             }
 
             for (int i = 0; i < quickList.Count; i++)
@@ -1295,7 +1295,7 @@ namespace Screens
 
                 for (int j = curID + 1; j < ShapeController.EntID; j++)
                 {
-                    int newID = (int)reader.ReadInt32(); //read in this shape's ID
+                    int newID = reader.ReadInt32(); //read in this shape's ID
 
                     mainPos = reader.ReadVector3();
                
