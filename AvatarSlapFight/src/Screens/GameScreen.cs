@@ -290,7 +290,7 @@ namespace Screens
 
         public void InterpretFlagData(byte b, out bool isHost, out bool advancedProperties, out bool hasObjectData, out bool hasLockData, out bool hasCreationData, out bool hasObjectPropertyData, out bool inPilotMode, out bool hasObjectOwnershipData)
         {
-            int flag = (int)b;
+            int flag = b;
 
             isHost = (flag % 2 == 1);
             flag /= 2;
@@ -461,16 +461,12 @@ namespace Screens
         public bool GetViewedJoint(out BaseJointController j)
         {
             Ray r = new Ray(m_sim.Game.Camera.Position, m_sim.Game.Camera.Forward);
-            bool toReturn = m_scene.GetViewedJoint(out j, r);
-
-            return toReturn;
+            return m_scene.GetViewedJoint(out j, r);
         }
 
         public bool GetViewedEntity(out Entity e, out Vector3 pos)
         {
-            bool toReturn = m_scene.GetViewedEntity(out e, out pos, new Ray(m_sim.Game.Camera.Position, m_sim.Game.Camera.Forward));
-
-            return toReturn;
+            return m_scene.GetViewedEntity(out e, out pos, new Ray(m_sim.Game.Camera.Position, m_sim.Game.Camera.Forward));
         }
 
         public void Unpause()
