@@ -82,9 +82,8 @@ namespace Screens
             // X instead, half a turn when it points down.
             Vector3 axis = Vector3.Cross(Vector3.Up, DestTarget - SourceTarget);
             float angle = axis == Vector3.Zero ? (DestTarget.Y < SourceTarget.Y ? MathHelper.Pi : 0) : (float)Math.Acos((Vector3.Dot(Vector3.Up, Vector3.Normalize(DestTarget - SourceTarget))));
-            Matrix rotToDir = Matrix.CreateScale(scale) * Matrix.CreateFromAxisAngle(axis == Vector3.Zero ? Vector3.Right : Vector3.Normalize(axis), angle)
+            m_worldMatrix = Matrix.CreateScale(scale) * Matrix.CreateFromAxisAngle(axis == Vector3.Zero ? Vector3.Right : Vector3.Normalize(axis), angle)
                  *Matrix.CreateTranslation(pos);
-            m_worldMatrix = rotToDir;
         }
     }
 }
