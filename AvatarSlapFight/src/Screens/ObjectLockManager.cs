@@ -81,13 +81,13 @@ namespace Screens
             for (int i = 0; i < m_newAllowedLockIDs.Count; ++i)
             {
                 packetWriter.Write(m_newAllowedPlayers[i]);
-                packetWriter.Write((int)m_newAllowedLockIDs[i]);
+                packetWriter.Write(m_newAllowedLockIDs[i]);
             }
             packetWriter.Write((Byte)m_newRejectedLockIDs.Count); 
             for (int i = 0; i < m_newRejectedLockIDs.Count; ++i)
             {
                 packetWriter.Write(m_newRejectedPlayers[i]);
-                packetWriter.Write((int)m_newRejectedLockIDs[i]);
+                packetWriter.Write(m_newRejectedLockIDs[i]);
             }
             // Pending lists are emptied after every write, so each change is sent once.
             ClearSendCache();
