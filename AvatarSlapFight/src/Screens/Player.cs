@@ -235,11 +235,11 @@ namespace Screens
             writer.Write(m_playerRep.GetDefaultPart().Position);
             if (m_grabMover.Entity == m_sim.Ground)
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
             else
             {
-                writer.Write((int)m_screen.Scene.GetEntityID(m_grabMover.Entity));
+                writer.Write(m_screen.Scene.GetEntityID(m_grabMover.Entity));
             }
             writer.Write(m_grabMover.TargetPosition);
             writer.Write(m_grabRotator.TargetOrientation);
