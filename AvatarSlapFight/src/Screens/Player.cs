@@ -136,8 +136,7 @@ namespace Screens
                 if (m_heldEnt != null)
                 {
                     m_grabMover.TargetPosition = GetHeldGoal();
-                    Quaternion q1 = Quaternion.CreateFromRotationMatrix(m_screen.PlayerTools.AdditionalRot);
-                    m_grabRotator.TargetOrientation = q1;
+                    m_grabRotator.TargetOrientation = Quaternion.CreateFromRotationMatrix(m_screen.PlayerTools.AdditionalRot);
                 }
             }
 
