@@ -501,11 +501,7 @@ namespace Screens
         /// </summary>
         private void RealGrabBlock()
         {
-            Entity e;
-
-
-            e = m_entityBuffer;
-            m_heldEntity = e;
+            m_heldEntity = m_entityBuffer;
             m_scene.KinematicEntity(m_heldEntity);
             m_scene.GetShape(m_heldEntity).OnGrab(m_heldEntity);
             m_player.EnableGrabControls(m_heldEntity);
