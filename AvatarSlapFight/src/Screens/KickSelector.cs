@@ -72,12 +72,12 @@ namespace Screens
             m_bg.Draw(gameTime);
             // Items stack downward from 200 units above the camera, each offset by the height of
             // the item before it.
-            Vector2 v0 = SceneRenderer.GetCameraPosition() - new Vector2(0, 200.0f);
+            Vector2 pos = SceneRenderer.GetCameraPosition() - new Vector2(0, 200.0f);
 
             for (int i = 0; i < m_menuItems.Count; i++)
             {
-                m_menuItems[i].Draw(gameTime, v0);
-                v0 = v0 + new Vector2(0, m_menuItems[i].Size.Y);
+                m_menuItems[i].Draw(gameTime, pos);
+                pos = pos + new Vector2(0, m_menuItems[i].Size.Y);
             }
         }
         public void HandleInput(TimeTracker gameTime)

@@ -119,17 +119,17 @@ namespace Screens
             else
             {
                 m_bg.Draw(gameTime);
-                Vector2 v0 = SceneRenderer.GetCameraPosition() - new Vector2(0, 200.0f);
+                Vector2 pos = SceneRenderer.GetCameraPosition() - new Vector2(0, 200.0f);
                 if (Done)
                 {
                     // When done, the list starts 150 units lower to sit inside the enlarged
                     // background.
-                    v0 += new Vector2(0, 150.0f);
+                    pos += new Vector2(0, 150.0f);
                 }
                 for (int i = 0; i < m_menuItems.Count; i++)
                 {
-                    m_menuItems[i].Draw(gameTime, v0);
-                    v0 = v0 + new Vector2(0, m_menuItems[i].Size.Y);
+                    m_menuItems[i].Draw(gameTime, pos);
+                    pos = pos + new Vector2(0, m_menuItems[i].Size.Y);
                 }
             }
         }
