@@ -20,20 +20,20 @@ namespace Screens
 
             // Background numbers that may be picked. The +1 below turns a zero-based entry into
             // the one-based asset name, so entry 8 loads "menuscreen9".
-            List<int> temp = new List<int>();
-            temp.Add(0);
-            temp.Add(1);
-            temp.Add(8);
-            temp.Add(5);
-            temp.Add(2);
-            temp.Add(3);
-            temp.Add(7);
-            temp.Add(9);
-            temp.Add(10);
-            temp.Add(11);
-            temp.Add(12);
+            List<int> backgroundNums = new List<int>();
+            backgroundNums.Add(0);
+            backgroundNums.Add(1);
+            backgroundNums.Add(8);
+            backgroundNums.Add(5);
+            backgroundNums.Add(2);
+            backgroundNums.Add(3);
+            backgroundNums.Add(7);
+            backgroundNums.Add(9);
+            backgroundNums.Add(10);
+            backgroundNums.Add(11);
+            backgroundNums.Add(12);
 
-            m_bg = TextureContainer.GetSprite("images/menuscreen/menuscreen" + (temp[RandomGen.GetRandInt(0, temp.Count)] + 1), minLayer: 1);
+            m_bg = TextureContainer.GetSprite("images/menuscreen/menuscreen" + (backgroundNums[RandomGen.GetRandInt(0, backgroundNums.Count)] + 1), minLayer: 1);
             m_bg.FlatColor = true;
             // Stretched to the full screen size regardless of the texture's own size.
             m_bg.SurfaceScale = SceneRenderer.GetScreenDim();
