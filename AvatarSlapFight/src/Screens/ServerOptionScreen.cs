@@ -70,8 +70,8 @@ namespace Screens
         {
 			// This reads a path relative to the working directory, not isolated storage.
             GameStartMenu.LastFileLoaded = fileName;
-			StreamReader prot = new StreamReader(fileName);
-            BinaryReader reader = new BinaryReader(prot.BaseStream);            
+			StreamReader streamReader = new StreamReader(fileName);
+            BinaryReader reader = new BinaryReader(streamReader.BaseStream);            
             GameScreen created = new GameScreen(currentSimulation, null, false, m_playerAva, 0);
             created.Scene.LoadData(reader);
             reader.Close();
