@@ -274,17 +274,17 @@ namespace Screens
             m_playerRep.GetDefaultPart().Position = (reader.ReadVector3());
             // Id 0 releases the held entity. A nonzero id that is not a known entity changes
             // nothing.
-            int i = reader.ReadInt32();
-            if (i != 0)
+            int entityID = reader.ReadInt32();
+            if (entityID != 0)
             {
-                if (m_screen.Scene.IsEntity(i))
+                if (m_screen.Scene.IsEntity(entityID))
                 {
                     //Remove the grab on the grab mover's entity then apply the grab on the new entity
                     if (m_grabRotator.IsUpdating)
                     {
                         // When the held entity changes, the old one is dropped first, as id 0 does.
                         // The same id keeps the current grab without re-enabling it.
-                        if (m_screen.Scene.GetEntity(i) != m_grabMover.Entity)
+                        if (m_screen.Scene.GetEntity(entityID) != m_grabMover.Entity)
                         {
                             m_screen.Scene.GetShape(m_grabMover.Entity).OnDrop(m_grabMover.Entity);
                             DisableGrabControls();
@@ -295,8 +295,8 @@ namespace Screens
                     {
                         // The entity becomes dynamic with mass 10 so the mover and rotator can
                         // drive it.
-                        m_screen.Scene.GetEntity(i).BecomeDynamic(10);
-                        EnableGrabControls(m_screen.Scene.GetEntity(i));
+                        m_screen.Scene.GetEntity(entityID).BecomeDynamic(10);
+                        EnableGrabControls(m_screen.Scene.GetEntity(entityID));
                         m_screen.Scene.GetShape(m_grabMover.Entity).OnGrab(m_grabMover.Entity);
                     }
 
