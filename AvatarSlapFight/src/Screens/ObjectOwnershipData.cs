@@ -86,25 +86,25 @@ namespace Screens
             }
         }
 
-        public void AddObject(int i, bool isSelf, byte ownerPlayerID)
+        public void AddObject(int objectID, bool isSelf, byte ownerPlayerID)
         {
             // Every object is recorded with its owner. Only objects owned here get a send timer,
             // which starts at 500 ms, so the first send waits one full interval.
-            m_objectIds.Add(i);
+            m_objectIds.Add(objectID);
             m_playerOwners.Add(ownerPlayerID);
             if (isSelf)
             {
                 m_nextSend.Add(WAIT_TIMER);
-                m_myObjectIds.Add(i);
+                m_myObjectIds.Add(objectID);
             }
         }
 
         /// <summary>
         /// A deleted object is no longer sent, so its id leaves the owned list.
         /// </summary>
-        public void RemoveObject(int i)
+        public void RemoveObject(int objectID)
         {
-            int index = m_myObjectIds.IndexOf(i);
+            int index = m_myObjectIds.IndexOf(objectID);
             if (index >= 0)
             {
                 m_myObjectIds.RemoveAt(index);
