@@ -136,8 +136,7 @@ namespace Screens
                 if (m_heldEnt != null)
                 {
                     m_grabMover.TargetPosition = GetHeldGoal();
-                    Quaternion q1 = Quaternion.CreateFromRotationMatrix(m_screen.PlayerTools.AdditionalRot);
-                    m_grabRotator.TargetOrientation = q1;
+                    m_grabRotator.TargetOrientation = Quaternion.CreateFromRotationMatrix(m_screen.PlayerTools.AdditionalRot);
                 }
             }
 
@@ -235,11 +234,11 @@ namespace Screens
             writer.Write(m_playerRep.GetDefaultPart().Position);
             if (m_grabMover.Entity == m_sim.Ground)
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
             else
             {
-                writer.Write((int)m_screen.Scene.GetEntityID(m_grabMover.Entity));
+                writer.Write(m_screen.Scene.GetEntityID(m_grabMover.Entity));
             }
             writer.Write(m_grabMover.TargetPosition);
             writer.Write(m_grabRotator.TargetOrientation);
@@ -275,17 +274,17 @@ namespace Screens
             m_playerRep.GetDefaultPart().Position = (reader.ReadVector3());
             // Id 0 releases the held entity. A nonzero id that is not a known entity changes
             // nothing.
-            int i = reader.ReadInt32();
-            if (i != 0)
+            int entityID = reader.ReadInt32();
+            if (entityID != 0)
             {
-                if (m_screen.Scene.IsEntity(i))
+                if (m_screen.Scene.IsEntity(entityID))
                 {
                     //Remove the grab on the grab mover's entity then apply the grab on the new entity
                     if (m_grabRotator.IsUpdating)
                     {
                         // When the held entity changes, the old one is dropped first, as id 0 does.
                         // The same id keeps the current grab without re-enabling it.
-                        if (m_screen.Scene.GetEntity(i) != m_grabMover.Entity)
+                        if (m_screen.Scene.GetEntity(entityID) != m_grabMover.Entity)
                         {
                             m_screen.Scene.GetShape(m_grabMover.Entity).OnDrop(m_grabMover.Entity);
                             DisableGrabControls();
@@ -296,8 +295,8 @@ namespace Screens
                     {
                         // The entity becomes dynamic with mass 10 so the mover and rotator can
                         // drive it.
-                        m_screen.Scene.GetEntity(i).BecomeDynamic(10);
-                        EnableGrabControls(m_screen.Scene.GetEntity(i));
+                        m_screen.Scene.GetEntity(entityID).BecomeDynamic(10);
+                        EnableGrabControls(m_screen.Scene.GetEntity(entityID));
                         m_screen.Scene.GetShape(m_grabMover.Entity).OnGrab(m_grabMover.Entity);
                     }
 
