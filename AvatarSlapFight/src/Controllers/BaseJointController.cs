@@ -66,14 +66,14 @@ namespace Controllers
                if (initAxis.X == 0 && initAxis.Z == 0)
                {
                    // axis is parallel to our secondary axis
-                   Vector3 axisZ = new Vector3(1, 0, 0);
-                   xAxis =  Vector3.Cross(initAxis, axisZ);
+                   Vector3 unitX = new Vector3(1, 0, 0);
+                   xAxis =  Vector3.Cross(initAxis, unitX);
                    
                }
                else
                {
-                   Vector3 axisX = new Vector3(0, 1, 0);
-                   xAxis = Vector3.Cross(initAxis, axisX);
+                   Vector3 unitY = new Vector3(0, 1, 0);
+                   xAxis = Vector3.Cross(initAxis, unitY);
                }
 
                 // Crossing the bone with its first perpendicular gives a third axis perpendicular
