@@ -60,8 +60,7 @@ namespace Controllers
                 {
                     // With keyframes at 100 and 300 and the timer at 150, t = 50 / 200 = 0.25.
                     float t = (float)(m_iTimer - m_times[i - 1]) / (float)(m_times[i] - m_times[i - 1]);
-                    Vector3 val = m_angles[i - 1] + t *(m_angles[i] - m_angles[i - 1]);
-                    return val;
+                    return m_angles[i - 1] + t *(m_angles[i] - m_angles[i - 1]);
                 }
             }
 
