@@ -124,16 +124,16 @@ namespace Shapes
             float girth = 0.4f, headSide = 2f;
 
             // create specific sizes and dimensions for avatar components
-            float fChestHeight = Math.Abs((avatarHandler.GetBonePos((AvatarBone)14) - avatarHandler.GetBonePos((AvatarBone)5)).Y);
-            float fTorsoLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)5) - avatarHandler.GetBonePos((AvatarBone)1)).Y);
-            float fHipLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)1) - avatarHandler.GetBonePos((AvatarBone)2)).Y);
-            float fShoulderWidth = Math.Abs((avatarHandler.GetBonePos((AvatarBone)22) - avatarHandler.GetBonePos((AvatarBone)20)).X);
-            float fUpperArmLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)20) - avatarHandler.GetBonePos((AvatarBone)25)).X);
-            float fLowerArmLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)25) - avatarHandler.GetBonePos((AvatarBone)33)).X);
-            float fUpperLegLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)2) - avatarHandler.GetBonePos((AvatarBone)6)).Y);
-            float fLowerLegLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)6) - avatarHandler.GetBonePos((AvatarBone)11)).Y);
-            float fHipWidth = Math.Abs((avatarHandler.GetBonePos((AvatarBone)2) - avatarHandler.GetBonePos((AvatarBone)1)).X);
-            float fNeckLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)5) - avatarHandler.GetBonePos((AvatarBone)20)).Y);
+            float fChestHeight = Math.Abs((avatarHandler.GetBonePos(AvatarBone.Neck) - avatarHandler.GetBonePos(AvatarBone.BackUpper)).Y);
+            float fTorsoLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackUpper) - avatarHandler.GetBonePos(AvatarBone.BackLower)).Y);
+            float fHipLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackLower) - avatarHandler.GetBonePos(AvatarBone.HipLeft)).Y);
+            float fShoulderWidth = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ShoulderRight) - avatarHandler.GetBonePos(AvatarBone.ShoulderLeft)).X);
+            float fUpperArmLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ShoulderLeft) - avatarHandler.GetBonePos(AvatarBone.ElbowLeft)).X);
+            float fLowerArmLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ElbowLeft) - avatarHandler.GetBonePos(AvatarBone.WristLeft)).X);
+            float fUpperLegLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.HipLeft) - avatarHandler.GetBonePos(AvatarBone.KneeLeft)).Y);
+            float fLowerLegLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.KneeLeft) - avatarHandler.GetBonePos(AvatarBone.AnkleLeft)).Y);
+            float fHipWidth = Math.Abs((avatarHandler.GetBonePos(AvatarBone.HipLeft) - avatarHandler.GetBonePos(AvatarBone.BackLower)).X);
+            float fNeckLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackUpper) - avatarHandler.GetBonePos(AvatarBone.ShoulderLeft)).Y);
             // Height from the avatar's origin up to the middle of the hip box: lower leg + upper
             // leg + half the hip. For example 1.0 + 1.2 + 0.4 / 2 = 2.4 before scaling. Draw uses
             // this value to move the avatar back down from the box centre.
