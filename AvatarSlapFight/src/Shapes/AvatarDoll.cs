@@ -262,9 +262,9 @@ namespace Shapes
             box = new Box(box.Position + m_fScale * new Vector3(0, (fChestHeight + fTorsoLength) / 2, 0), m_fScale * (fShoulderWidth - 0.3f), m_fScale * (fChestHeight - 0.2f), m_fScale * fShoulderWidth / 2, 10);
             m_world.Space.Add(box);
             components.Add(box);
-            // Despite its name, vLowerTorso holds the upper-torso box's centre. The head,
-            // shoulders and arm anchors are all measured from this point.
-            Vector3 vLowerTorso = box.Position;
+            // The head, shoulders and arm anchors are all measured from the upper-torso box's
+            // centre.
+            Vector3 vUpperTorso = box.Position;
             bodyUpper = box;
 
             jointUpper = jointLower;
@@ -277,7 +277,7 @@ namespace Shapes
 
 
             // head goes here
-            box = new Box(vLowerTorso + m_fScale * new Vector3(0, fChestHeight / 2 + headSide / 2 + 0.2f, 0), m_fScale * headSide, m_fScale * headSide, m_fScale * headSide, 10);
+            box = new Box(vUpperTorso + m_fScale * new Vector3(0, fChestHeight / 2 + headSide / 2 + 0.2f, 0), m_fScale * headSide, m_fScale * headSide, m_fScale * headSide, 10);
             m_world.Space.Add(box);
             components.Add(box);
             head = box;
@@ -285,8 +285,8 @@ namespace Shapes
             jointUpper = jointLower;
             jointLower = box;
 
-            connectionA = vLowerTorso + m_fScale * new Vector3(0, (fChestHeight - 0.5f) / 2, 0);
-            connectionB = vLowerTorso + m_fScale * new Vector3(0, (fChestHeight + 0.5f) / 2, 0);
+            connectionA = vUpperTorso + m_fScale * new Vector3(0, (fChestHeight - 0.5f) / 2, 0);
+            connectionB = vUpperTorso + m_fScale * new Vector3(0, (fChestHeight + 0.5f) / 2, 0);
             Jointz = new BaseJointController(m_world, jointUpper, jointLower, connectionA, connectionB);
             Jointz.Tension = 1300f;
             m_motors.Add(Jointz);
@@ -295,15 +295,15 @@ namespace Shapes
             BEPUphysics.Entities.Prefabs.Box pUpperSpine = jointUpper;
             // The arm boxes lie along X, sideways from the chest, at neck height measured up from
             // the chest's lower edge.
-            box = new Box(vLowerTorso + m_fScale * new Vector3(-(fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
+            box = new Box(vUpperTorso + m_fScale * new Vector3(-(fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
             m_world.Space.Add(box);
             components.Add(box);
             leftArmUpper = box;
 
             jointUpper = pUpperSpine;
             jointLower = box;
-            connectionA = vLowerTorso + m_fScale * new Vector3(-(fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
-            connectionB = vLowerTorso + m_fScale * new Vector3(-(fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionA = vUpperTorso + m_fScale * new Vector3(-(fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionB = vUpperTorso + m_fScale * new Vector3(-(fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
             Jointz = new BaseJointController(m_world, jointUpper, jointLower, connectionA, connectionB);
             Jointz.Tension = 1300f;
             m_motors.Add(Jointz);
@@ -322,15 +322,15 @@ namespace Shapes
             m_motors.Add(Jointz);
             // ---- Right arm ---
 
-            box = new Box(vLowerTorso + m_fScale * new Vector3((fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
+            box = new Box(vUpperTorso + m_fScale * new Vector3((fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
             m_world.Space.Add(box);
             components.Add(box);
             rightArmUpper = box;
 
             jointUpper = pUpperSpine;
             jointLower = box;
-            connectionA = vLowerTorso + m_fScale * new Vector3((fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
-            connectionB = vLowerTorso + m_fScale * new Vector3((fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionA = vUpperTorso + m_fScale * new Vector3((fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionB = vUpperTorso + m_fScale * new Vector3((fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
             Jointz = new BaseJointController(m_world, jointUpper, jointLower, connectionA, connectionB);
             m_motors.Add(Jointz);
 
