@@ -395,15 +395,15 @@ namespace Shapes
                 // tag cleared. Every constraint is still registered with the constraint drawer,
                 // and is shown only while it is active.
                 if ((string)entity.Tag != "noDisplayObject")
-                    m_world.Game.ModelDrawer.Add((object)entity);
+                    m_world.Game.ModelDrawer.Add(entity);
                 else
-                    entity.Tag = (object)null;
+                    entity.Tag = null;
                 AvatarSlapFight.Game1 game = m_world.Game;
                 foreach (BEPUphysics.Constraints.EntitySolverUpdateable constraint in entity.SolverUpdateables)
                 {
-                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase displayObjectBase = game.ConstraintDrawer.Add((object)constraint);
+                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase displayObjectBase = game.ConstraintDrawer.Add(constraint);
                     if (displayObjectBase != null)
-                        displayObjectBase.IsDrawing = ((BEPUphysics.SolverSystems.SolverUpdateable)constraint).IsActive;
+                        displayObjectBase.IsDrawing = constraint.IsActive;
                 }
             }
 
@@ -413,9 +413,9 @@ namespace Shapes
             for (int index = 0; index < m_entities.Count; ++index)
             {
                 if (m_entities[index] is BEPUphysics.Entities.Prefabs.Box)
-                    m_primitives.Add((Primitives3D.GeometricPrimitive)new Primitives3D.CubePrimitive(m_world.Game.GraphicsDevice));
+                    m_primitives.Add(new Primitives3D.CubePrimitive(m_world.Game.GraphicsDevice));
                 else if (m_entities[index] is BEPUphysics.Entities.Prefabs.Sphere)
-                    m_primitives.Add((Primitives3D.GeometricPrimitive)new Primitives3D.SpherePrimitive(m_world.Game.GraphicsDevice));
+                    m_primitives.Add(new Primitives3D.SpherePrimitive(m_world.Game.GraphicsDevice));
             }
             #region Add Angular Motors and Joints
 
