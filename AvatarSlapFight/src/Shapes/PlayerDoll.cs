@@ -41,35 +41,35 @@ namespace Shapes
         {
             List<Entity> ents = new List<Entity>();
             // The torso must be the first entity added. GetDefaultPart returns m_entities[0].
-            Entity ent = new Box(new Vector3(0f, 5.0f, 0.0f), 1.5f, 2.0f, 1f, 10f);
-            sim.Space.Add(ent);
-            ents.Add(ent);
+            Entity torso = new Box(new Vector3(0f, 5.0f, 0.0f), 1.5f, 2.0f, 1f, 10f);
+            sim.Space.Add(torso);
+            ents.Add(torso);
 
             //Add a head
-            head = new Sphere(ent.Position + new Vector3(0.0f, 2.0f, 0.0f), 0.5f, 5.0f);
+            head = new Sphere(torso.Position + new Vector3(0.0f, 2.0f, 0.0f), 0.5f, 5.0f);
             sim.Space.Add(head);
             ents.Add(head);
             // This anchor sits 0.9 below the head centre. The head is 2.0 above the torso centre
             // and the torso is 2.0 tall, so the anchor lands 0.1 above the torso top.
-            sim.Space.Add(new BallSocketJoint(ent, head, head.Position + new Vector3(0.0f, -0.9f, 0.0f)));
-            AngularMotor angularMotor = new AngularMotor(ent, head);
+            sim.Space.Add(new BallSocketJoint(torso, head, head.Position + new Vector3(0.0f, -0.9f, 0.0f)));
+            AngularMotor angularMotor = new AngularMotor(torso, head);
             angularMotor.Settings.MaximumForce = 150;
             sim.Space.Add(angularMotor);
 
             //Add an arm
-            Entity ent2 = new Box(ent.Position + new Vector3(-1.6f, 0.8f, 0.0f), 1f, 0.5f, 0.5f, 5f);
-            sim.Space.Add(ent2);
-            Entity ent3 = new Box(ent2.Position + new Vector3(-1.4f, 0.0f, 0.0f), 1f, 0.5f, 0.5f, 5f);
-            sim.Space.Add(ent3);
-            ents.Add(ent2);
-            ents.Add(ent3);
+            Entity upperLimb = new Box(torso.Position + new Vector3(-1.6f, 0.8f, 0.0f), 1f, 0.5f, 0.5f, 5f);
+            sim.Space.Add(upperLimb);
+            Entity lowerLimb = new Box(upperLimb.Position + new Vector3(-1.4f, 0.0f, 0.0f), 1f, 0.5f, 0.5f, 5f);
+            sim.Space.Add(lowerLimb);
+            ents.Add(upperLimb);
+            ents.Add(lowerLimb);
 
             // The shoulder pivot is 0.7 in from the upper arm centre, close to the torso edge at
             // 0.75. The torso is 1.5 wide and the arm sits 1.6 out.
-            UniversalJoint universalJoint = new UniversalJoint(ent, ent2, ent2.Position + new Vector3(0.7f, 0.0f, 0.0f));
+            UniversalJoint universalJoint = new UniversalJoint(torso, upperLimb, upperLimb.Position + new Vector3(0.7f, 0.0f, 0.0f));
             m_motorControllers = new List<PlayerMotorController>();
             sim.Space.Add(universalJoint);
-            RevoluteMotor revoluteMotor = new RevoluteMotor(ent, ent2, Vector3.UnitZ);
+            RevoluteMotor revoluteMotor = new RevoluteMotor(torso, upperLimb, Vector3.UnitZ);
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -80,7 +80,7 @@ namespace Shapes
             // arms mirror each other.
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_LEFT, 0, -(float)Math.PI / 2f));
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_RIGHT, 0, (float)Math.PI / 2f));
-            revoluteMotor = new RevoluteMotor(ent, ent2, Vector3.Up);
+            revoluteMotor = new RevoluteMotor(torso, upperLimb, Vector3.Up);
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -88,22 +88,22 @@ namespace Shapes
             revoluteMotor.Settings.Servo.Goal = 0.0f;
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_UP, 0, -(float)Math.PI / 2f));
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_DOWN, 0, (float)Math.PI / 2f));
-            sim.Space.Add(new BallSocketJoint(ent2, ent3, ent2.Position + new Vector3(-0.7f, 0.0f, 0.0f)));
-            angularMotor = new AngularMotor(ent2, ent3);
+            sim.Space.Add(new BallSocketJoint(upperLimb, lowerLimb, upperLimb.Position + new Vector3(-0.7f, 0.0f, 0.0f)));
+            angularMotor = new AngularMotor(upperLimb, lowerLimb);
             angularMotor.Settings.MaximumForce = 150.0f;
             sim.Space.Add(angularMotor);
 
             //Add another arm
-            ent2 = new Box(ent.Position + new Vector3(1.6f, 0.8f, 0.0f), 1f, 0.5f, 0.5f, 5f);
-            sim.Space.Add(ent2);
-            ent3 = new Box(ent2.Position + new Vector3(1.4f, 0f, 0f), 1f, 0.5f, 0.5f, 5f);
-            sim.Space.Add(ent3);
-            ents.Add(ent2);
-            ents.Add(ent3);
+            upperLimb = new Box(torso.Position + new Vector3(1.6f, 0.8f, 0.0f), 1f, 0.5f, 0.5f, 5f);
+            sim.Space.Add(upperLimb);
+            lowerLimb = new Box(upperLimb.Position + new Vector3(1.4f, 0f, 0f), 1f, 0.5f, 0.5f, 5f);
+            sim.Space.Add(lowerLimb);
+            ents.Add(upperLimb);
+            ents.Add(lowerLimb);
 
-            universalJoint = new UniversalJoint(ent, ent2, ent2.Position + new Vector3(-0.7f, 0.0f, 0.0f));
+            universalJoint = new UniversalJoint(torso, upperLimb, upperLimb.Position + new Vector3(-0.7f, 0.0f, 0.0f));
             sim.Space.Add(universalJoint);
-            revoluteMotor = new RevoluteMotor(ent, ent2, Vector3.UnitZ);
+            revoluteMotor = new RevoluteMotor(torso, upperLimb, Vector3.UnitZ);
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -111,7 +111,7 @@ namespace Shapes
             revoluteMotor.Settings.Servo.Goal = 0.0f;
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_LEFT, 0, (float)Math.PI / 2f));
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_RIGHT, 0, -(float)Math.PI / 2f));
-            revoluteMotor = new RevoluteMotor(ent, ent2, Vector3.Up);
+            revoluteMotor = new RevoluteMotor(torso, upperLimb, Vector3.Up);
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -119,25 +119,25 @@ namespace Shapes
             revoluteMotor.Settings.Servo.Goal = 0.0f;
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_UP, 0, (float)Math.PI / 2f));
             m_motorControllers.Add(new PlayerMotorController(revoluteMotor, CONTROL_TYPES.RS_DOWN, 0, -(float)Math.PI / 2f));
-            sim.Space.Add(new BallSocketJoint(ent2, ent3, ent2.Position + new Vector3(0.7f, 0f, 0f)));
-            angularMotor = new AngularMotor(ent2, ent3);
+            sim.Space.Add(new BallSocketJoint(upperLimb, lowerLimb, upperLimb.Position + new Vector3(0.7f, 0f, 0f)));
+            angularMotor = new AngularMotor(upperLimb, lowerLimb);
             angularMotor.Settings.MaximumForce = 150.0f;
             sim.Space.Add(angularMotor);
 
             //Add the legs
-            ent2 = new Box(ent.Position + new Vector3(-0.6f, -2.1f, 0.0f), 0.4f, 1.3f, 0.4f, 8f);
-            sim.Space.Add(ent2);
-            ent3 = new Box(ent2.Position + new Vector3(0f, -1.7f, 0f), 0.4f, 1.3f, 0.4f, 8f);
-            sim.Space.Add(ent3);
-            m_leftFoot = new Box(ent3.Position + new Vector3(0f, -1.4f, 0f), 1f, 0.2f, 2f, 5f);
+            upperLimb = new Box(torso.Position + new Vector3(-0.6f, -2.1f, 0.0f), 0.4f, 1.3f, 0.4f, 8f);
+            sim.Space.Add(upperLimb);
+            lowerLimb = new Box(upperLimb.Position + new Vector3(0f, -1.7f, 0f), 0.4f, 1.3f, 0.4f, 8f);
+            sim.Space.Add(lowerLimb);
+            m_leftFoot = new Box(lowerLimb.Position + new Vector3(0f, -1.4f, 0f), 1f, 0.2f, 2f, 5f);
             sim.Space.Add(m_leftFoot);
-            ents.Add(ent2);
-            ents.Add(ent3);
+            ents.Add(upperLimb);
+            ents.Add(lowerLimb);
             ents.Add(m_leftFoot);
 
-            sim.Space.Add(new RevoluteJoint(ent, ent2, ent2.Position + new Vector3(0f, 0.9f, 0f), new Vector3(1f, 0, 0)));
+            sim.Space.Add(new RevoluteJoint(torso, upperLimb, upperLimb.Position + new Vector3(0f, 0.9f, 0f), new Vector3(1f, 0, 0)));
             m_motorTimers = new List<TimedMotorController>();
-            revoluteMotor = new RevoluteMotor(ent, ent2, new Vector3(1f, 0, 0f));
+            revoluteMotor = new RevoluteMotor(torso, upperLimb, new Vector3(1f, 0, 0f));
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -152,8 +152,8 @@ namespace Shapes
             m_motorTimers.Last().AddState(2500, -1.3f);
             m_motorTimers.Last().AddState(3000, 0f);
 
-            sim.Space.Add(new RevoluteJoint(ent2, ent3, ent2.Position + new Vector3(0f, -0.9f, 0f), new Vector3(1f, 0, 0)));
-            revoluteMotor = new RevoluteMotor(ent2, ent3, new Vector3(1f, 0, 0f));
+            sim.Space.Add(new RevoluteJoint(upperLimb, lowerLimb, upperLimb.Position + new Vector3(0f, -0.9f, 0f), new Vector3(1f, 0, 0)));
+            revoluteMotor = new RevoluteMotor(upperLimb, lowerLimb, new Vector3(1f, 0, 0f));
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -167,10 +167,10 @@ namespace Shapes
             m_motorTimers.Last().AddState(2000, 0);
             m_motorTimers.Last().AddState(3000, 0);
 
-            universalJoint = new UniversalJoint(ent3, m_leftFoot, ent3.Position + new Vector3(0, -0.9f, 0));
+            universalJoint = new UniversalJoint(lowerLimb, m_leftFoot, lowerLimb.Position + new Vector3(0, -0.9f, 0));
             sim.Space.Add(universalJoint);
-            RevoluteMotor revoluteMotor2 = new RevoluteMotor(ent3, m_leftFoot, new Vector3(1f, 0, 0f));
-            RevoluteMotor revoluteMotor3 = new RevoluteMotor(ent3, m_leftFoot, new Vector3(0, 0, 1f));
+            RevoluteMotor revoluteMotor2 = new RevoluteMotor(lowerLimb, m_leftFoot, new Vector3(1f, 0, 0f));
+            RevoluteMotor revoluteMotor3 = new RevoluteMotor(lowerLimb, m_leftFoot, new Vector3(0, 0, 1f));
             sim.Space.Add(revoluteMotor2);
             revoluteMotor2.IsActive = true;
             revoluteMotor2.Settings.Mode = MotorMode.Servomechanism;
@@ -185,18 +185,18 @@ namespace Shapes
             m_gravFix.Add(new CenterGravityController(revoluteMotor2, revoluteMotor3, m_leftFoot, universalJoint, 1));
 
             //Right side
-            ent2 = new Box(ent.Position + new Vector3(0.6f, -2.1f, 0.0f), 0.4f, 1.3f, 0.4f, 8f);
-            sim.Space.Add(ent2);
-            ent3 = new Box(ent2.Position + new Vector3(0f, -1.7f, 0f), 0.4f, 1.3f, 0.4f, 8f);
-            sim.Space.Add(ent3);
-            m_rightFoot = new Box(ent3.Position + new Vector3(0f, -1.4f, 0f), 1f, 0.2f, 2f, 5f);
+            upperLimb = new Box(torso.Position + new Vector3(0.6f, -2.1f, 0.0f), 0.4f, 1.3f, 0.4f, 8f);
+            sim.Space.Add(upperLimb);
+            lowerLimb = new Box(upperLimb.Position + new Vector3(0f, -1.7f, 0f), 0.4f, 1.3f, 0.4f, 8f);
+            sim.Space.Add(lowerLimb);
+            m_rightFoot = new Box(lowerLimb.Position + new Vector3(0f, -1.4f, 0f), 1f, 0.2f, 2f, 5f);
             sim.Space.Add(m_rightFoot);
-            ents.Add(ent2);
-            ents.Add(ent3);
+            ents.Add(upperLimb);
+            ents.Add(lowerLimb);
             ents.Add(m_rightFoot);
 
-            sim.Space.Add(new RevoluteJoint(ent, ent2, ent2.Position + new Vector3(0f, 0.9f, 0f), new Vector3(1f, 0, 0)));
-            revoluteMotor = new RevoluteMotor(ent, ent2, new Vector3(1f, 0, 0f));
+            sim.Space.Add(new RevoluteJoint(torso, upperLimb, upperLimb.Position + new Vector3(0f, 0.9f, 0f), new Vector3(1f, 0, 0)));
+            revoluteMotor = new RevoluteMotor(torso, upperLimb, new Vector3(1f, 0, 0f));
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -211,8 +211,8 @@ namespace Shapes
             m_motorTimers.Last().AddState(2000, 0f);
             m_motorTimers.Last().AddState(3000, 0f);
 
-            sim.Space.Add(new RevoluteJoint(ent2, ent3, ent2.Position + new Vector3(0f, -0.9f, 0f), new Vector3(1f, 0, 0)));
-            revoluteMotor = new RevoluteMotor(ent2, ent3, new Vector3(1f, 0, 0f));
+            sim.Space.Add(new RevoluteJoint(upperLimb, lowerLimb, upperLimb.Position + new Vector3(0f, -0.9f, 0f), new Vector3(1f, 0, 0)));
+            revoluteMotor = new RevoluteMotor(upperLimb, lowerLimb, new Vector3(1f, 0, 0f));
             sim.Space.Add(revoluteMotor);
             revoluteMotor.IsActive = true;
             revoluteMotor.Settings.Mode = MotorMode.Servomechanism;
@@ -227,10 +227,10 @@ namespace Shapes
             m_motorTimers.Last().AddState(2000, 0);
             m_motorTimers.Last().AddState(3000, 0);
 
-            universalJoint = new UniversalJoint(ent3, m_rightFoot, ent3.Position + new Vector3(0.0f, -0.9f, 0.0f));
+            universalJoint = new UniversalJoint(lowerLimb, m_rightFoot, lowerLimb.Position + new Vector3(0.0f, -0.9f, 0.0f));
             sim.Space.Add(universalJoint);
-            revoluteMotor2 = new RevoluteMotor(ent3, m_rightFoot, new Vector3(1f, 0, 0f));
-            revoluteMotor3 = new RevoluteMotor(ent3, m_rightFoot, new Vector3(0, 0, 1f));
+            revoluteMotor2 = new RevoluteMotor(lowerLimb, m_rightFoot, new Vector3(1f, 0, 0f));
+            revoluteMotor3 = new RevoluteMotor(lowerLimb, m_rightFoot, new Vector3(0, 0, 1f));
             sim.Space.Add(revoluteMotor2);
             revoluteMotor2.IsActive = true;
             revoluteMotor2.Settings.Mode = MotorMode.Servomechanism;
