@@ -169,20 +169,20 @@ namespace Shapes
 
             universalJoint = new UniversalJoint(lowerLimb, m_leftFoot, lowerLimb.Position + new Vector3(0, -0.9f, 0));
             sim.Space.Add(universalJoint);
-            RevoluteMotor revoluteMotor2 = new RevoluteMotor(lowerLimb, m_leftFoot, new Vector3(1f, 0, 0f));
-            RevoluteMotor revoluteMotor3 = new RevoluteMotor(lowerLimb, m_leftFoot, new Vector3(0, 0, 1f));
-            sim.Space.Add(revoluteMotor2);
-            revoluteMotor2.IsActive = true;
-            revoluteMotor2.Settings.Mode = MotorMode.Servomechanism;
-            revoluteMotor2.Settings.MaximumForce = 1000.0f;
-            sim.Space.Add(revoluteMotor3);
-            revoluteMotor3.IsActive = true;
-            revoluteMotor3.Settings.Mode = MotorMode.Servomechanism;
-            revoluteMotor3.Settings.MaximumForce = 1000.0f;
+            RevoluteMotor footPitchMotor = new RevoluteMotor(lowerLimb, m_leftFoot, new Vector3(1f, 0, 0f));
+            RevoluteMotor footRollMotor = new RevoluteMotor(lowerLimb, m_leftFoot, new Vector3(0, 0, 1f));
+            sim.Space.Add(footPitchMotor);
+            footPitchMotor.IsActive = true;
+            footPitchMotor.Settings.Mode = MotorMode.Servomechanism;
+            footPitchMotor.Settings.MaximumForce = 1000.0f;
+            sim.Space.Add(footRollMotor);
+            footRollMotor.IsActive = true;
+            footRollMotor.Settings.Mode = MotorMode.Servomechanism;
+            footRollMotor.Settings.MaximumForce = 1000.0f;
             m_gravFix = new List<CenterGravityController>();
             // The last argument is 1 for the left foot and -1 for the right foot, which keeps the
             // two balance controllers mirrored.
-            m_gravFix.Add(new CenterGravityController(revoluteMotor2, revoluteMotor3, m_leftFoot, universalJoint, 1));
+            m_gravFix.Add(new CenterGravityController(footPitchMotor, footRollMotor, m_leftFoot, universalJoint, 1));
 
             //Right side
             upperLimb = new Box(torso.Position + new Vector3(0.6f, -2.1f, 0.0f), 0.4f, 1.3f, 0.4f, 8f);
@@ -229,17 +229,17 @@ namespace Shapes
 
             universalJoint = new UniversalJoint(lowerLimb, m_rightFoot, lowerLimb.Position + new Vector3(0.0f, -0.9f, 0.0f));
             sim.Space.Add(universalJoint);
-            revoluteMotor2 = new RevoluteMotor(lowerLimb, m_rightFoot, new Vector3(1f, 0, 0f));
-            revoluteMotor3 = new RevoluteMotor(lowerLimb, m_rightFoot, new Vector3(0, 0, 1f));
-            sim.Space.Add(revoluteMotor2);
-            revoluteMotor2.IsActive = true;
-            revoluteMotor2.Settings.Mode = MotorMode.Servomechanism;
-            revoluteMotor2.Settings.MaximumForce = 1000.0f;
-            sim.Space.Add(revoluteMotor3);
-            revoluteMotor3.IsActive = true;
-            revoluteMotor3.Settings.Mode = MotorMode.Servomechanism;
-            revoluteMotor3.Settings.MaximumForce = 1000.0f;
-            m_gravFix.Add(new CenterGravityController(revoluteMotor2, revoluteMotor3, m_rightFoot, universalJoint, -1));
+            footPitchMotor = new RevoluteMotor(lowerLimb, m_rightFoot, new Vector3(1f, 0, 0f));
+            footRollMotor = new RevoluteMotor(lowerLimb, m_rightFoot, new Vector3(0, 0, 1f));
+            sim.Space.Add(footPitchMotor);
+            footPitchMotor.IsActive = true;
+            footPitchMotor.Settings.Mode = MotorMode.Servomechanism;
+            footPitchMotor.Settings.MaximumForce = 1000.0f;
+            sim.Space.Add(footRollMotor);
+            footRollMotor.IsActive = true;
+            footRollMotor.Settings.Mode = MotorMode.Servomechanism;
+            footRollMotor.Settings.MaximumForce = 1000.0f;
+            m_gravFix.Add(new CenterGravityController(footPitchMotor, footRollMotor, m_rightFoot, universalJoint, -1));
 
             // Every balance controller receives every body part, including the parts of the other
             // leg, so each one can work from the whole figure.
