@@ -259,7 +259,6 @@ namespace Shapes
 
             m_entities = ents;
 
-            Game1 gm1 = sim.Game;
             foreach (Entity e in m_entities)
             {
                 // Only entities tagged "noDisplayObject" are left out of the model drawer. Their
@@ -271,7 +270,7 @@ namespace Shapes
                 foreach (var solverUpdateable in e.SolverUpdateables)
                 {
                     // Constraint lines are drawn only for constraints that are active.
-                    var lineDisplayObject = gm1.ConstraintDrawer.Add(solverUpdateable);
+                    var lineDisplayObject = sim.Game.ConstraintDrawer.Add(solverUpdateable);
                     if (lineDisplayObject != null)
                         lineDisplayObject.IsDrawing = solverUpdateable.IsActive;
                 }
