@@ -69,8 +69,8 @@ namespace Shapes
 
             AddShapeToRender(s, sim);
 
-            Quaternion randomquat = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            s.Orientation = randomquat;
+            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
+            s.Orientation = q;
 
 
 
