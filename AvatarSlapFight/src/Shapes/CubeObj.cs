@@ -35,8 +35,8 @@ namespace Shapes
             AddShapeToRender(mainBox, sim);
 
 
-            Quaternion q2 = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            mainBox.Orientation = q2;
+            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
+            mainBox.Orientation = q;
 
 
             m_cube = new CubePrimitive(sim.Game.GraphicsDevice);
