@@ -23,14 +23,14 @@ namespace Shapes
         {
 
             // Height is passed before radius, matching the Cylinder constructor's order.
-            Cylinder cell = new Cylinder(pos, height, radius, 10);
-            m_entities.Add(cell);
-            sim.Space.Add(cell);
-            AddShapeToRender(cell, sim);
+            Cylinder cylinder = new Cylinder(pos, height, radius, 10);
+            m_entities.Add(cylinder);
+            sim.Space.Add(cylinder);
+            AddShapeToRender(cylinder, sim);
 
             // Starts with the camera's orientation so it lines up with the current view.
             Quaternion visualOrientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            cell.Orientation = visualOrientation;
+            cylinder.Orientation = visualOrientation;
 
             m_cylinder = new CylinderPrimitive(sim.Game.GraphicsDevice);
 
