@@ -124,16 +124,16 @@ namespace Shapes
             float girth = 0.4f, headSide = 2f;
 
             // create specific sizes and dimensions for avatar components
-            float fChestHeight = Math.Abs((avatarHandler.GetBonePos((AvatarBone)14) - avatarHandler.GetBonePos((AvatarBone)5)).Y);
-            float fTorsoLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)5) - avatarHandler.GetBonePos((AvatarBone)1)).Y);
-            float fHipLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)1) - avatarHandler.GetBonePos((AvatarBone)2)).Y);
-            float fShoulderWidth = Math.Abs((avatarHandler.GetBonePos((AvatarBone)22) - avatarHandler.GetBonePos((AvatarBone)20)).X);
-            float fUpperArmLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)20) - avatarHandler.GetBonePos((AvatarBone)25)).X);
-            float fLowerArmLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)25) - avatarHandler.GetBonePos((AvatarBone)33)).X);
-            float fUpperLegLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)2) - avatarHandler.GetBonePos((AvatarBone)6)).Y);
-            float fLowerLegLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)6) - avatarHandler.GetBonePos((AvatarBone)11)).Y);
-            float fHipWidth = Math.Abs((avatarHandler.GetBonePos((AvatarBone)2) - avatarHandler.GetBonePos((AvatarBone)1)).X);
-            float fNeckLength = Math.Abs((avatarHandler.GetBonePos((AvatarBone)5) - avatarHandler.GetBonePos((AvatarBone)20)).Y);
+            float fChestHeight = Math.Abs((avatarHandler.GetBonePos(AvatarBone.Neck) - avatarHandler.GetBonePos(AvatarBone.BackUpper)).Y);
+            float fTorsoLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackUpper) - avatarHandler.GetBonePos(AvatarBone.BackLower)).Y);
+            float fHipLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackLower) - avatarHandler.GetBonePos(AvatarBone.HipLeft)).Y);
+            float fShoulderWidth = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ShoulderRight) - avatarHandler.GetBonePos(AvatarBone.ShoulderLeft)).X);
+            float fUpperArmLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ShoulderLeft) - avatarHandler.GetBonePos(AvatarBone.ElbowLeft)).X);
+            float fLowerArmLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ElbowLeft) - avatarHandler.GetBonePos(AvatarBone.WristLeft)).X);
+            float fUpperLegLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.HipLeft) - avatarHandler.GetBonePos(AvatarBone.KneeLeft)).Y);
+            float fLowerLegLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.KneeLeft) - avatarHandler.GetBonePos(AvatarBone.AnkleLeft)).Y);
+            float fHipWidth = Math.Abs((avatarHandler.GetBonePos(AvatarBone.HipLeft) - avatarHandler.GetBonePos(AvatarBone.BackLower)).X);
+            float fNeckLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackUpper) - avatarHandler.GetBonePos(AvatarBone.ShoulderLeft)).Y);
             // Height from the avatar's origin up to the middle of the hip box: lower leg + upper
             // leg + half the hip. For example 1.0 + 1.2 + 0.4 / 2 = 2.4 before scaling. Draw uses
             // this value to move the avatar back down from the box centre.
@@ -262,9 +262,9 @@ namespace Shapes
             box = new Box(box.Position + m_fScale * new Vector3(0, (fChestHeight + fTorsoLength) / 2, 0), m_fScale * (fShoulderWidth - 0.3f), m_fScale * (fChestHeight - 0.2f), m_fScale * fShoulderWidth / 2, 10);
             m_world.Space.Add(box);
             components.Add(box);
-            // Despite its name, vLowerTorso holds the upper-torso box's centre. The head,
-            // shoulders and arm anchors are all measured from this point.
-            Vector3 vLowerTorso = box.Position;
+            // The head, shoulders and arm anchors are all measured from the upper-torso box's
+            // centre.
+            Vector3 vUpperTorso = box.Position;
             bodyUpper = box;
 
             jointUpper = jointLower;
@@ -277,7 +277,7 @@ namespace Shapes
 
 
             // head goes here
-            box = new Box(vLowerTorso + m_fScale * new Vector3(0, fChestHeight / 2 + headSide / 2 + 0.2f, 0), m_fScale * headSide, m_fScale * headSide, m_fScale * headSide, 10);
+            box = new Box(vUpperTorso + m_fScale * new Vector3(0, fChestHeight / 2 + headSide / 2 + 0.2f, 0), m_fScale * headSide, m_fScale * headSide, m_fScale * headSide, 10);
             m_world.Space.Add(box);
             components.Add(box);
             head = box;
@@ -285,8 +285,8 @@ namespace Shapes
             jointUpper = jointLower;
             jointLower = box;
 
-            connectionA = vLowerTorso + m_fScale * new Vector3(0, (fChestHeight - 0.5f) / 2, 0);
-            connectionB = vLowerTorso + m_fScale * new Vector3(0, (fChestHeight + 0.5f) / 2, 0);
+            connectionA = vUpperTorso + m_fScale * new Vector3(0, (fChestHeight - 0.5f) / 2, 0);
+            connectionB = vUpperTorso + m_fScale * new Vector3(0, (fChestHeight + 0.5f) / 2, 0);
             Jointz = new BaseJointController(m_world, jointUpper, jointLower, connectionA, connectionB);
             Jointz.Tension = 1300f;
             m_motors.Add(Jointz);
@@ -295,15 +295,15 @@ namespace Shapes
             BEPUphysics.Entities.Prefabs.Box pUpperSpine = jointUpper;
             // The arm boxes lie along X, sideways from the chest, at neck height measured up from
             // the chest's lower edge.
-            box = new Box(vLowerTorso + m_fScale * new Vector3(-(fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
+            box = new Box(vUpperTorso + m_fScale * new Vector3(-(fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
             m_world.Space.Add(box);
             components.Add(box);
             leftArmUpper = box;
 
             jointUpper = pUpperSpine;
             jointLower = box;
-            connectionA = vLowerTorso + m_fScale * new Vector3(-(fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
-            connectionB = vLowerTorso + m_fScale * new Vector3(-(fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionA = vUpperTorso + m_fScale * new Vector3(-(fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionB = vUpperTorso + m_fScale * new Vector3(-(fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
             Jointz = new BaseJointController(m_world, jointUpper, jointLower, connectionA, connectionB);
             Jointz.Tension = 1300f;
             m_motors.Add(Jointz);
@@ -322,15 +322,15 @@ namespace Shapes
             m_motors.Add(Jointz);
             // ---- Right arm ---
 
-            box = new Box(vLowerTorso + m_fScale * new Vector3((fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
+            box = new Box(vUpperTorso + m_fScale * new Vector3((fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), m_fScale * (fUpperArmLength - 0.2f), m_fScale * girth, m_fScale * girth, 10);
             m_world.Space.Add(box);
             components.Add(box);
             rightArmUpper = box;
 
             jointUpper = pUpperSpine;
             jointLower = box;
-            connectionA = vLowerTorso + m_fScale * new Vector3((fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
-            connectionB = vLowerTorso + m_fScale * new Vector3((fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionA = vUpperTorso + m_fScale * new Vector3((fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            connectionB = vUpperTorso + m_fScale * new Vector3((fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
             Jointz = new BaseJointController(m_world, jointUpper, jointLower, connectionA, connectionB);
             m_motors.Add(Jointz);
 
@@ -395,15 +395,15 @@ namespace Shapes
                 // tag cleared. Every constraint is still registered with the constraint drawer,
                 // and is shown only while it is active.
                 if ((string)entity.Tag != "noDisplayObject")
-                    m_world.Game.ModelDrawer.Add((object)entity);
+                    m_world.Game.ModelDrawer.Add(entity);
                 else
-                    entity.Tag = (object)null;
+                    entity.Tag = null;
                 AvatarSlapFight.Game1 game = m_world.Game;
                 foreach (BEPUphysics.Constraints.EntitySolverUpdateable constraint in entity.SolverUpdateables)
                 {
-                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase displayObjectBase = game.ConstraintDrawer.Add((object)constraint);
+                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase displayObjectBase = game.ConstraintDrawer.Add(constraint);
                     if (displayObjectBase != null)
-                        displayObjectBase.IsDrawing = ((BEPUphysics.SolverSystems.SolverUpdateable)constraint).IsActive;
+                        displayObjectBase.IsDrawing = constraint.IsActive;
                 }
             }
 
@@ -413,9 +413,9 @@ namespace Shapes
             for (int index = 0; index < m_entities.Count; ++index)
             {
                 if (m_entities[index] is BEPUphysics.Entities.Prefabs.Box)
-                    m_primitives.Add((Primitives3D.GeometricPrimitive)new Primitives3D.CubePrimitive(m_world.Game.GraphicsDevice));
+                    m_primitives.Add(new Primitives3D.CubePrimitive(m_world.Game.GraphicsDevice));
                 else if (m_entities[index] is BEPUphysics.Entities.Prefabs.Sphere)
-                    m_primitives.Add((Primitives3D.GeometricPrimitive)new Primitives3D.SpherePrimitive(m_world.Game.GraphicsDevice));
+                    m_primitives.Add(new Primitives3D.SpherePrimitive(m_world.Game.GraphicsDevice));
             }
             #region Add Angular Motors and Joints
 
