@@ -142,7 +142,7 @@ namespace AvatarSlapFight
             IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication();
             BinaryWriter writer = new BinaryWriter(isoStore.OpenFile(SavesList, FileMode.OpenOrCreate, FileAccess.Write));
 
-            writer.Write((Int32)1);//Version
+            writer.Write(1);//Version
             writer.Write(m_totalSaveIndexes);
             writer.Write(m_fileNames.Count);
             for (int i = 0; i < m_fileNames.Count; ++i)
