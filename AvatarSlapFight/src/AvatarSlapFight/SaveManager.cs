@@ -243,7 +243,7 @@ namespace AvatarSlapFight
         static void LoadSettings(BinaryReader reader)
         {
             // The version is read but not checked. Version 0 holds a bool followed by a float.
-            int m_saveVersion = reader.ReadInt32();
+            int settingsVersion = reader.ReadInt32();
             m_InvertYAxis = reader.ReadBoolean();
             m_sensitivity = reader.ReadSingle();
         }
