@@ -104,15 +104,15 @@ namespace Menu.Tools
 
         public override void Draw(TimeTracker gameTime, Vector2 pos)
         {
-            float temp = 0.0f;
+            float height = 0.0f;
             for (int i = 0; i < m_HeldItems.Count; i++)
             {
-                temp += m_HeldItems[i].Height;
+                height += m_HeldItems[i].Height;
                 m_HeldItems[i].Draw(gameTime, pos);
                 pos = pos + new Vector2(0, m_HeldItems[i].Height);
             }
             // Height always reflects the children as last drawn.
-            Height = temp;
+            Height = height;
         }
     }
 }
