@@ -131,7 +131,7 @@ namespace Menu
             m_iMode = i;
             // Switching away from ANGLE removes the containers from the menu but leaves the fields
             // set, so ApplyChanges still reads their tools.
-            if (m_iMode == 1)
+            if (m_iMode == (int)JOINT_MODE.ANGLE)
             {
                 m_ControllerItems = new AngleItemContainer(m_jointController,AngleItemType.CONTROLLER);
                 m_container.AddItem(m_ControllerItems);
