@@ -71,10 +71,10 @@ namespace Menu
                 {
                     if (items[i] is AngleAdjustmentTool)
                     {
-                        int toolType = ((AngleAdjustmentTool)items[i]).GetControlItem();
+                        int buttonIndex = ((AngleAdjustmentTool)items[i]).GetControlItem();
                         Vector3 goalVal = ((AngleAdjustmentTool)items[i]).GetGoal();
                         // The choice 0..3 is the button A, B, X or Y.
-                        m_jointController.AddControllerAction(new CONTROL_TYPES[] { CONTROL_TYPES.A, CONTROL_TYPES.B, CONTROL_TYPES.X, CONTROL_TYPES.Y }[toolType], Vector3.Zero, goalVal);
+                        m_jointController.AddControllerAction(new CONTROL_TYPES[] { CONTROL_TYPES.A, CONTROL_TYPES.B, CONTROL_TYPES.X, CONTROL_TYPES.Y }[buttonIndex], Vector3.Zero, goalVal);
                     }
                 }
             }
@@ -86,9 +86,9 @@ namespace Menu
                     if (items[i] is AngleAdjustmentTool)
                     {
                        
-                        int toolType = ((AngleAdjustmentTool)items[i]).GetControlItem();
+                        int timeOffset = ((AngleAdjustmentTool)items[i]).GetControlItem();
                         Vector3 goalVal = ((AngleAdjustmentTool)items[i]).GetGoal();
-                        m_jointController.AddTimerAction(toolType, Vector3.Zero, goalVal);
+                        m_jointController.AddTimerAction(timeOffset, Vector3.Zero, goalVal);
                     }
                 }
             }
