@@ -47,12 +47,12 @@ namespace Menu.Tools
                 //we want to move in the direction relative to the camera's rotation, and not modify the y velocity, gravity, etc
                 //we need to use the orientationMatrix from the object
                 Matrix3X3 mat = m_player.GetDefaultPart().OrientationMatrix;
-                Vector3 dd = m_player.GetDefaultPart().LinearVelocity;
+                Vector3 velocity = m_player.GetDefaultPart().LinearVelocity;
                 // Horizontal velocity is cleared each frame so stick input replaces it instead of
                 // accumulating. Vertical velocity, including gravity, is kept.
-                dd.X = 0;
-                dd.Z = 0;
-                m_player.GetDefaultPart().LinearVelocity = dd;
+                velocity.X = 0;
+                velocity.Z = 0;
+                m_player.GetDefaultPart().LinearVelocity = velocity;
                 // A full stick deflection on one axis gives 10 units per second along the body's
                 // own forward or right.
                 m_player.GetDefaultPart().LinearVelocity += ControlManager.LeftStick(ControlManager.ActiveMenuIndex).Y * mat.Forward * 10;
