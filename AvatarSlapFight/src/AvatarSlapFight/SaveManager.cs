@@ -142,7 +142,7 @@ namespace AvatarSlapFight
             IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication();
             BinaryWriter writer = new BinaryWriter(isoStore.OpenFile(SavesList, FileMode.OpenOrCreate, FileAccess.Write));
 
-            writer.Write((Int32)1);//Version
+            writer.Write(1);//Version
             writer.Write(m_totalSaveIndexes);
             writer.Write(m_fileNames.Count);
             for (int i = 0; i < m_fileNames.Count; ++i)
@@ -243,7 +243,7 @@ namespace AvatarSlapFight
         static void LoadSettings(BinaryReader reader)
         {
             // The version is read but not checked. Version 0 holds a bool followed by a float.
-            int m_saveVersion = reader.ReadInt32();
+            int settingsVersion = reader.ReadInt32();
             m_InvertYAxis = reader.ReadBoolean();
             m_sensitivity = reader.ReadSingle();
         }
