@@ -50,8 +50,7 @@ namespace Controllers
                     // 1000, 2000, angles 0, 1, 0.5 and a timer of 1500, interp is 0.5 and the goal
                     // is 0.75.
                     float interp = ((float)(m_iTimer - m_times[i - 1])) / ((float)(m_times[i] - m_times[i - 1]));
-                    float value = m_angles[i-1] + (interp) * (m_angles[i]-m_angles[i-1]);
-                    m_motor.Settings.Servo.Goal = value;
+                    m_motor.Settings.Servo.Goal = m_angles[i-1] + (interp) * (m_angles[i]-m_angles[i-1]);
                     break;
                 }
             }

@@ -41,8 +41,7 @@ namespace Controllers
                     // Index 0 never matches because the timer is at least 0, so i-1 is always
                     // valid; e.g. timer 650 between 500 and 800 gives amount 0.5.
                     float amount = (float)(m_iTimer - m_times[i-1])/(float)(m_times[i]-m_times[i-1]);
-                    Vector3 temp = m_angles[i-1] + amount * (m_angles[i]- m_angles[i-1]);
-                    return temp;
+                    return m_angles[i-1] + amount * (m_angles[i]- m_angles[i-1]);
                 }
             }
             // Reached when the last key is at 0 (no state added), returning zero.
