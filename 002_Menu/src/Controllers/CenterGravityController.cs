@@ -44,15 +44,15 @@ namespace Controllers
                 float weight = m_entities[i].Mass;
                 Vector3 entityPos = m_entities[i].Position + m_entities[i].CollisionInformation.Shape.ComputeCenter();
                 float newWeight = totalWeight + weight;
-                float frac1 = weight / newWeight;
+                float fraction = weight / newWeight;
                 // This is a running mass-weighted mean. With masses 2 and then 6, the second
                 // position gets a weight of 6/8 = 0.75.
-                totalWeightedPosition = frac1 * entityPos + (1-frac1) * totalWeightedPosition;
+                totalWeightedPosition = fraction * entityPos + (1-fraction) * totalWeightedPosition;
                 totalWeight = newWeight;
             }
             // This is the joint anchor in world space: the goal position plus the ball socket's
             // OffsetB.
-            Vector3 axis = m_goal.Position + m_jointGoal.BallSocketJoint.OffsetB;
+            Vector3 anchor = m_goal.Position + m_jointGoal.BallSocketJoint.OffsetB;
             Vector3 forward = Matrix3X3.ToMatrix4X4(m_goal.OrientationMatrix).Forward;
             // Balancing runs only while the goal's up axis is within 60 degrees of world up.
             // Otherwise motor2's goal is reset to 0.
@@ -62,9 +62,9 @@ namespace Controllers
                 // measured without the goal's tilt.
                 forward.Y = 0;
                 Matrix yawInv = Matrix.Invert(Matrix.CreateWorld(new Vector3(), Vector3.Normalize(forward), new Vector3(0, 1, 0)));
-                Vector3 goalPos = Vector3.Transform(totalWeightedPosition, yawInv);
-                axis = Vector3.Transform(axis, yawInv);
-                float angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(goalPos.X - axis.X, goalPos.Y - axis.Y));
+                Vector3 center = Vector3.Transform(totalWeightedPosition, yawInv);
+                anchor = Vector3.Transform(anchor, yawInv);
+                float angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(center.X - anchor.X, center.Y - anchor.Y));
                 angleNow -= MathHelper.PiOver2;
                 float diff = angleNow - m_motor2.Settings.Servo.Goal;
                 // Inside a 0.1 radian band, the sideways lean of the goal's up axis picks the
@@ -81,7 +81,7 @@ namespace Controllers
                 m_motor2.Settings.Servo.Goal = m_motor2.Settings.Servo.Goal + Math.Sign(diff) * gameTime.FractionOfSecond * 2;
 
 
-                angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(goalPos.Z - axis.Z, goalPos.Y - axis.Y));
+                angleNow = MathTools.VectorTools.GetAngleFromVector(new Vector2(center.Z - anchor.Z, center.Y - anchor.Y));
                 angleNow -= MathHelper.PiOver2;
                 diff = angleNow - m_motor1.Settings.Servo.Goal;
                 m_motor1.Settings.Servo.Goal = m_motor1.Settings.Servo.Goal + Math.Sign(diff) * gameTime.FractionOfSecond * 2;
