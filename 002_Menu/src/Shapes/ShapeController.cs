@@ -59,14 +59,13 @@ namespace Shapes
                 sim.Game.ModelDrawer.Add(b);
             else
                 b.Tag = null;
-            AvatarSlapFight.Game1 g = sim.Game;
             // Constraint lines start visible only if the constraint is active at the time it is
             // added.
-            foreach (EntitySolverUpdateable s1 in b.SolverUpdateables)
+            foreach (EntitySolverUpdateable updateable in b.SolverUpdateables)
             {
-                LineDisplayObjectBase s = g.ConstraintDrawer.Add(s1);
-                if(s != null)
-                    s.IsDrawing = s1.IsActive;
+                LineDisplayObjectBase line = sim.Game.ConstraintDrawer.Add(updateable);
+                if(line != null)
+                    line.IsDrawing = updateable.IsActive;
             }
         }
         public virtual void OnDrop(Entity e)
