@@ -326,10 +326,9 @@ namespace Shapes
                 {
                     entity.Tag = null;
                 }
-                Game1 game = m_world.Game;
                 foreach (BEPUphysics.Constraints.EntitySolverUpdateable c in entity.SolverUpdateables)
                 {
-                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase drawer = game.ConstraintDrawer.Add(c);
+                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase drawer = m_world.Game.ConstraintDrawer.Add(c);
                     if (drawer != null)
                     {
                         // Each constraint drawer is only shown while its constraint is active.
