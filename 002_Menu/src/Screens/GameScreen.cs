@@ -90,7 +90,7 @@ namespace Screens
             // The player body has its own rotator, separate from the grab rotator, so both can be
             // active at the same time.
             BEPUphysics.Entities.Entity defPart=m_playerRep.GetDefaultPart();
-            ((Box)defPart).AngularDamping = 1;
+            defPart.AngularDamping = 1;
             m_playerRotator=new EntityRotator(defPart);
             m_sim.Space.Add(m_playerRotator);
 
