@@ -59,8 +59,7 @@ namespace Shapes
 
                 this.AddShapeToRender(pOb, sim);
                 // The box starts out facing the same way as the camera.
-                Quaternion localOrientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-                pOb.Orientation = localOrientation;
+                pOb.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
                 m_bLoaded = false;//Avatar will be loaded later
 

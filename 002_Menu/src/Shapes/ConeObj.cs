@@ -30,8 +30,7 @@ namespace Shapes
             sim.Space.Add(col);
             AddShapeToRender(col, sim);
 
-            Quaternion camQ = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            col.Orientation = camQ;
+            col.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_cone = new ConePrimitive(sim.Game.GraphicsDevice);
 

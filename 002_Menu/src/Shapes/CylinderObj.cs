@@ -28,8 +28,7 @@ namespace Shapes
             m_entities.Add(pOb);
             sim.Space.Add(pOb);
             this.AddShapeToRender(pOb, sim);
-            Quaternion localOrientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            pOb.Orientation = localOrientation;
+            pOb.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
             m_cylinder = new CylinderPrimitive(sim.Game.GraphicsDevice);
             // Turns on resizing: X changes the radius and Y changes the height.
             ScalesX = true;

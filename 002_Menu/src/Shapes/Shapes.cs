@@ -34,8 +34,7 @@ namespace Shapes
 
             // Each shape starts aligned with the camera, so it faces the way the player is looking
             // when it is placed.
-            Quaternion q = Quaternion.CreateFromRotationMatrix( sim.Game.Camera.WorldMatrix);
-            obj.Orientation = q;
+            obj.Orientation = Quaternion.CreateFromRotationMatrix( sim.Game.Camera.WorldMatrix);
 
             m_sphere = new SpherePrimitive(sim.Game.GraphicsDevice);
             ScalesX = true;
@@ -71,8 +70,7 @@ namespace Shapes
             sim.Space.Add(obj);
             AddShapeToRender(obj, sim);
 
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            obj.Orientation = q;
+            obj.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_cube = new CubePrimitive(sim.Game.GraphicsDevice);
             ScalesX = true;
@@ -114,8 +112,7 @@ namespace Shapes
             sim.Space.Add(obj);
             AddShapeToRender(obj, sim);
 
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            obj.Orientation = q;
+            obj.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_pill = new PillPrimitive(sim.Game.GraphicsDevice);
             // It is added to the base draw list, which the base Draw renders on top of this draw.
@@ -160,8 +157,7 @@ namespace Shapes
             sim.Space.Add(obj);
             AddShapeToRender(obj, sim);
 
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            obj.Orientation = q;
+            obj.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_pill = new PillPrimitive(sim.Game.GraphicsDevice);
             ScalesX = true;
