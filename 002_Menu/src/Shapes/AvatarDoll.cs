@@ -59,8 +59,7 @@ namespace Shapes
 
                 this.AddShapeToRender(pOb, sim);
                 // The box starts out facing the same way as the camera.
-                Quaternion localOrientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-                pOb.Orientation = localOrientation;
+                pOb.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
                 m_bLoaded = false;//Avatar will be loaded later
 
@@ -326,10 +325,9 @@ namespace Shapes
                 {
                     entity.Tag = null;
                 }
-                Game1 game = m_world.Game;
                 foreach (BEPUphysics.Constraints.EntitySolverUpdateable c in entity.SolverUpdateables)
                 {
-                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase drawer = game.ConstraintDrawer.Add(c);
+                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase drawer = m_world.Game.ConstraintDrawer.Add(c);
                     if (drawer != null)
                     {
                         // Each constraint drawer is only shown while its constraint is active.
