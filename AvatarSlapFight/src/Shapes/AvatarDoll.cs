@@ -61,8 +61,7 @@ namespace Shapes
                 m_entities.Add(box);
                 sim.Space.Add(box);
                 AddShapeToRender(box, sim);
-                Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-                box.Orientation = q;
+                box.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
 
 
@@ -398,10 +397,9 @@ namespace Shapes
                     m_world.Game.ModelDrawer.Add(entity);
                 else
                     entity.Tag = null;
-                AvatarSlapFight.Game1 game = m_world.Game;
                 foreach (BEPUphysics.Constraints.EntitySolverUpdateable constraint in entity.SolverUpdateables)
                 {
-                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase displayObjectBase = game.ConstraintDrawer.Add(constraint);
+                    BEPUphysicsDrawer.Lines.LineDisplayObjectBase displayObjectBase = m_world.Game.ConstraintDrawer.Add(constraint);
                     if (displayObjectBase != null)
                         displayObjectBase.IsDrawing = constraint.IsActive;
                 }

@@ -22,8 +22,7 @@ namespace Shapes
             m_entities.Add(c);
             sim.Space.Add(c);
             AddShapeToRender(c, sim);
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            c.Orientation = q;
+            c.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
             m_pill = new Primitives3D.PillPrimitive(sim.Game.GraphicsDevice);
             
             // Unlike ConeObj, the pill primitive is also added to m_drawItems.

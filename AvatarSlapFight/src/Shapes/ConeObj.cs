@@ -22,8 +22,7 @@ namespace Shapes
             sim.Space.Add(c);
             AddShapeToRender(c, sim);
             // New cones start facing the same way as the camera.
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            c.Orientation = q;
+            c.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
             m_cone = new Primitives3D.ConePrimitive(sim.Game.GraphicsDevice);
             ScalesX = true;
             ScalesY = true;

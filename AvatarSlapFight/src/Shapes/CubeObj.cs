@@ -35,8 +35,7 @@ namespace Shapes
             AddShapeToRender(mainBox, sim);
 
 
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            mainBox.Orientation = q;
+            mainBox.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
 
             m_cube = new CubePrimitive(sim.Game.GraphicsDevice);

@@ -29,8 +29,7 @@ namespace Shapes
             AddShapeToRender(cylinder, sim);
 
             // Starts with the camera's orientation so it lines up with the current view.
-            Quaternion visualOrientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            cylinder.Orientation = visualOrientation;
+            cylinder.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_cylinder = new CylinderPrimitive(sim.Game.GraphicsDevice);
 

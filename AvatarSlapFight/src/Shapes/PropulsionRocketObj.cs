@@ -27,8 +27,7 @@ namespace Shapes
 
             AddShapeToRender(c, sim);
 
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            c.Orientation = q;
+            c.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_pill = new PillPrimitive(sim.Game.GraphicsDevice);
 

@@ -26,8 +26,7 @@ namespace Shapes
             AddShapeToRender(s, sim);
 
             // The sphere starts with the camera's orientation.
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            s.Orientation = q;
+            s.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_sphere = new SpherePrimitive(sim.Game.GraphicsDevice);
             ScalesX = true;

@@ -69,8 +69,7 @@ namespace Shapes
 
             AddShapeToRender(s, sim);
 
-            Quaternion q = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            s.Orientation = q;
+            s.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
 
 

@@ -34,8 +34,7 @@ namespace Shapes
             AddShapeToRender(wheel, sim);
 
             // Takes the camera's orientation so the wheel is placed facing the way the view does.
-            Quaternion visualOrientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
-            wheel.Orientation = visualOrientation;
+            wheel.Orientation = Quaternion.CreateFromRotationMatrix(sim.Game.Camera.WorldMatrix);
 
             m_cylinder = new CylinderPrimitive(sim.Game.GraphicsDevice);
 
