@@ -144,7 +144,7 @@ namespace Screens
 
             // The beam starts midway between joints 33 and 38. UpdateJointPositions must run first
             // or it uses last frame's joints.
-            m_Beam.SourceTarget = (m_avatar.GetJointPosition((AvatarBone)33) + m_avatar.GetJointPosition((AvatarBone)38)) / 2;
+            m_Beam.SourceTarget = (m_avatar.GetJointPosition(AvatarBone.WristLeft) + m_avatar.GetJointPosition(AvatarBone.FingerMiddleLeft)) / 2;
 
 
             if (m_heldEnt != null)
