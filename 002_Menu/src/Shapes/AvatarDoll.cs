@@ -20,21 +20,6 @@ namespace Shapes
 {
     public class AvatarDoll : ShapeController
     {
-        /// <summary>
-        /// Bone indices are cast from raw numbers; Init measures segment lengths from the distances
-        /// between these bones, so changing any of them reshapes every box built there.
-        /// </summary>
-        const AvatarBone TorsoCenterBone = (AvatarBone)14;
-        const AvatarBone HipsBone = (AvatarBone)5;
-        const AvatarBone WaistBone = (AvatarBone)1;
-        const AvatarBone SpineBone = (AvatarBone)2;
-        const AvatarBone LeftThighBone = (AvatarBone)22;
-        const AvatarBone LeftKneeBone = (AvatarBone)20;
-        const AvatarBone LeftFootBone = (AvatarBone)25;
-        const AvatarBone LeftToeBone = (AvatarBone)33;
-        const AvatarBone LeftClavicleBone = (AvatarBone)6;
-        const AvatarBone LeftUpperArmBone = (AvatarBone)11;
-
         List<GeometricPrimitive> m_primitives;
         Avatar.AvatarHandler m_avatarHandler;
         Vector3 m_vStartPos;
@@ -97,213 +82,213 @@ namespace Shapes
         {
             List<BEPUphysics.Entities.Entity> entities = new List<BEPUphysics.Entities.Entity>();
             BEPUphysics.Entities.Prefabs.Box pOb;
-            float iCenterToHipHeight;
-            // Example: torso centre at Y 1.2 and hips at Y 0.9 give a height of 0.3.
-            iCenterToHipHeight = Math.Abs((avatarHandler.GetBonePos(TorsoCenterBone) - avatarHandler.GetBonePos(HipsBone)).Y);
+            float fChestHeight;
+            // Example: the neck at Y 1.2 and the upper back at Y 0.9 give a height of 0.3.
+            fChestHeight = Math.Abs((avatarHandler.GetBonePos(AvatarBone.Neck) - avatarHandler.GetBonePos(AvatarBone.BackUpper)).Y);
 
-            float iHipsToWaistHeight;
-            iHipsToWaistHeight = Math.Abs((avatarHandler.GetBonePos(HipsBone) - avatarHandler.GetBonePos(WaistBone)).Y);
+            float fTorsoLength;
+            fTorsoLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackUpper) - avatarHandler.GetBonePos(AvatarBone.BackLower)).Y);
 
-            float iWaistToSpineHeight;
-            iWaistToSpineHeight = Math.Abs((avatarHandler.GetBonePos(WaistBone) - avatarHandler.GetBonePos(SpineBone)).Y);
-
-
-            float iThighToKneeWidth;
-            iThighToKneeWidth = Math.Abs((avatarHandler.GetBonePos(LeftThighBone) - avatarHandler.GetBonePos(LeftKneeBone)).X);
-
-            float iKneeToAnkleWidth;
-            iKneeToAnkleWidth = Math.Abs((avatarHandler.GetBonePos(LeftKneeBone) - avatarHandler.GetBonePos(LeftFootBone)).X);
-
-            float iAnkleToToeWidth;
-            iAnkleToToeWidth = Math.Abs((avatarHandler.GetBonePos(LeftFootBone) - avatarHandler.GetBonePos(LeftToeBone)).X);
+            float fHipLength;
+            fHipLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackLower) - avatarHandler.GetBonePos(AvatarBone.HipLeft)).Y);
 
 
-            float iSpineToRibHeight;
-            iSpineToRibHeight = Math.Abs((avatarHandler.GetBonePos(SpineBone) - avatarHandler.GetBonePos(LeftClavicleBone)).Y);
+            float fShoulderWidth;
+            fShoulderWidth = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ShoulderRight) - avatarHandler.GetBonePos(AvatarBone.ShoulderLeft)).X);
 
-            float iRibToShoulderHeight;
-            iRibToShoulderHeight = Math.Abs((avatarHandler.GetBonePos(LeftClavicleBone) - avatarHandler.GetBonePos(LeftUpperArmBone)).Y);
+            float fUpperArmLength;
+            fUpperArmLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ShoulderLeft) - avatarHandler.GetBonePos(AvatarBone.ElbowLeft)).X);
 
-            float iClavicleToSpineWidth;
-            // Measured from spine to waist on X, so it is the sideways offset used to place both
-            // shoulders.
-            iClavicleToSpineWidth = Math.Abs((avatarHandler.GetBonePos(SpineBone) - avatarHandler.GetBonePos(WaistBone)).X);
-
-            float iHipsToKneeHeight;
-            iHipsToKneeHeight = Math.Abs((avatarHandler.GetBonePos(HipsBone) - avatarHandler.GetBonePos(LeftKneeBone)).Y);
+            float fLowerArmLength;
+            fLowerArmLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.ElbowLeft) - avatarHandler.GetBonePos(AvatarBone.WristLeft)).X);
 
 
-            //Make chest
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pos, iThighToKneeWidth - 0.3f, iWaistToSpineHeight - 0.2f, iThighToKneeWidth * 0.5f, 10);
-            // The chest is added first so it is entities[0]; the right shoulder and the waist
-            // joints index it directly, and Draw and GetDefaultPart also read element 0.
+            float fUpperLegLength;
+            fUpperLegLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.HipLeft) - avatarHandler.GetBonePos(AvatarBone.KneeLeft)).Y);
+
+            float fLowerLegLength;
+            fLowerLegLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.KneeLeft) - avatarHandler.GetBonePos(AvatarBone.AnkleLeft)).Y);
+
+            float fHipWidth;
+            // Measured from the left hip to the lower back on X, so it is the sideways offset used
+            // to place both upper legs.
+            fHipWidth = Math.Abs((avatarHandler.GetBonePos(AvatarBone.HipLeft) - avatarHandler.GetBonePos(AvatarBone.BackLower)).X);
+
+            float fNeckLength;
+            fNeckLength = Math.Abs((avatarHandler.GetBonePos(AvatarBone.BackUpper) - avatarHandler.GetBonePos(AvatarBone.ShoulderLeft)).Y);
+
+
+            //Make lower body
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pos, fShoulderWidth - 0.3f, fHipLength - 0.2f, fShoulderWidth * 0.5f, 10);
+            // The lower body is added first so it is entities[0]; the right upper leg and the
+            // stomach joints index it directly, and Draw and GetDefaultPart also read element 0.
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            BEPUphysics.Entities.Prefabs.Box cPrev = pOb;//main chest, spine
+            BEPUphysics.Entities.Prefabs.Box cPrev = pOb;//lower body
 
-            //Make left shoulder
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pos + new Vector3(-iClavicleToSpineWidth, -(iWaistToSpineHeight + iSpineToRibHeight) / 2, 0), 0.2f, iSpineToRibHeight - 0.2f, 0.2f, 10);
+            //Make left upper leg
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pos + new Vector3(-fHipWidth, -(fHipLength + fUpperLegLength) / 2, 0), 0.2f, fUpperLegLength - 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join left shoulder to chest 
+            //join left upper leg to lower body 
             BEPUphysics.Entities.Prefabs.Box c1 = cPrev;
             BEPUphysics.Entities.Prefabs.Box c2 = pOb;
             // Connection and axis points sit 0.25 either side of the same midpoint, which is half
             // of the ±0.5 written in each formula; every joint below uses the same pattern.
-            Vector3 connection = pos + new Vector3(-iClavicleToSpineWidth, -(iWaistToSpineHeight - 0.5f) / 2, 0);
-            Vector3 axis = pos + new Vector3(-iClavicleToSpineWidth, -(iWaistToSpineHeight + 0.5f) / 2, 0);
+            Vector3 connection = pos + new Vector3(-fHipWidth, -(fHipLength - 0.5f) / 2, 0);
+            Vector3 axis = pos + new Vector3(-fHipWidth, -(fHipLength + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make left arm
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(iSpineToRibHeight + iRibToShoulderHeight) / 2, 0), 0.2f, iRibToShoulderHeight - 0.2f, 0.2f, 10);
+            //Make left lower leg
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(fUpperLegLength + fLowerLegLength) / 2, 0), 0.2f, fLowerLegLength - 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join left arm to left shoulder
+            //join left lower leg to left upper leg
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3(0, -(iSpineToRibHeight - 0.5f) / 2, 0);
-            axis = c1.Position + new Vector3(0, -(iSpineToRibHeight + 0.5f) / 2, 0);
+            connection = c1.Position + new Vector3(0, -(fUpperLegLength - 0.5f) / 2, 0);
+            axis = c1.Position + new Vector3(0, -(fUpperLegLength + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make left hand
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(iRibToShoulderHeight + 0.15f) / 2, -0.3f), 0.3f, 0.3f, 0.6f, 10);
+            //Make left foot
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(fLowerLegLength + 0.15f) / 2, -0.3f), 0.3f, 0.3f, 0.6f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join left hand to left arm
+            //join left foot to left lower leg
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3(0, -(iRibToShoulderHeight - 0.15f) / 2, 0);
-            axis = c1.Position + new Vector3(0, -(iRibToShoulderHeight + 0.15f) / 2, 0);
+            connection = c1.Position + new Vector3(0, -(fLowerLegLength - 0.15f) / 2, 0);
+            axis = c1.Position + new Vector3(0, -(fLowerLegLength + 0.15f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make right shoulder
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pos + new Vector3(iClavicleToSpineWidth, -(iWaistToSpineHeight + iSpineToRibHeight) / 2, 0), 0.2f, iSpineToRibHeight - 0.2f, 0.2f, 10);
+            //Make right upper leg
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pos + new Vector3(fHipWidth, -(fHipLength + fUpperLegLength) / 2, 0), 0.2f, fUpperLegLength - 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join right shoulder to chest
+            //join right upper leg to lower body
             c1 = (BEPUphysics.Entities.Prefabs.Box)entities[0];
             c2 = pOb;
-            connection = pos + new Vector3(iClavicleToSpineWidth, -(iWaistToSpineHeight - 0.5f) / 2, 0);
-            axis = pos + new Vector3(iClavicleToSpineWidth, -(iWaistToSpineHeight + 0.5f) / 2, 0);
+            connection = pos + new Vector3(fHipWidth, -(fHipLength - 0.5f) / 2, 0);
+            axis = pos + new Vector3(fHipWidth, -(fHipLength + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make right arm
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(iSpineToRibHeight + iRibToShoulderHeight) / 2, 0), 0.2f, iRibToShoulderHeight - 0.2f, 0.2f, 10);
+            //Make right lower leg
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(fUpperLegLength + fLowerLegLength) / 2, 0), 0.2f, fLowerLegLength - 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join right arm to right shoulder
+            //join right lower leg to right upper leg
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3(0, -(iSpineToRibHeight - 0.5f) / 2, 0);
-            axis = c1.Position + new Vector3(0, -(iSpineToRibHeight + 0.5f) / 2, 0);
+            connection = c1.Position + new Vector3(0, -(fUpperLegLength - 0.5f) / 2, 0);
+            axis = c1.Position + new Vector3(0, -(fUpperLegLength + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make right hand
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(iRibToShoulderHeight + 0.15f) / 2, -0.3f), 0.3f, 0.3f, 0.6f, 10);
+            //Make right foot
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, -(fLowerLegLength + 0.15f) / 2, -0.3f), 0.3f, 0.3f, 0.6f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join right hand to right arm
+            //join right foot to right lower leg
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3(0, -(iRibToShoulderHeight - 0.15f) / 2, 0);
-            axis = c1.Position + new Vector3(0, -(iRibToShoulderHeight + 0.15f) / 2, 0);
+            connection = c1.Position + new Vector3(0, -(fLowerLegLength - 0.15f) / 2, 0);
+            axis = c1.Position + new Vector3(0, -(fLowerLegLength + 0.15f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
 
-            //Make waist
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pos + new Vector3(0, (iHipsToWaistHeight + iWaistToSpineHeight) / 2, 0), iThighToKneeWidth - 0.3f, iHipsToWaistHeight - 0.2f, iThighToKneeWidth * 0.5f, 10);
+            //Make stomach
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pos + new Vector3(0, (fTorsoLength + fHipLength) / 2, 0), fShoulderWidth - 0.3f, fTorsoLength - 0.2f, fShoulderWidth * 0.5f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join waist to chest
+            //join stomach to lower body
             c1 = (BEPUphysics.Entities.Prefabs.Box)entities[0];
             c2 = pOb;
-            connection = pos + new Vector3(0, (iWaistToSpineHeight - 0.5f) / 2, 0);
-            axis = pos + new Vector3(0, (iWaistToSpineHeight + 0.5f) / 2, 0);
+            connection = pos + new Vector3(0, (fHipLength - 0.5f) / 2, 0);
+            axis = pos + new Vector3(0, (fHipLength + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make hip
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, (iCenterToHipHeight + iHipsToWaistHeight) / 2, 0), iThighToKneeWidth - 0.3f, iCenterToHipHeight - 0.2f, iThighToKneeWidth * 0.5f, 10);
+            //Make upper torso
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(0, (fChestHeight + fTorsoLength) / 2, 0), fShoulderWidth - 0.3f, fChestHeight - 0.2f, fShoulderWidth * 0.5f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
-            // Kept so the centre box and both thighs are placed and jointed relative to the hip,
-            // even after pOb moves on.
-            Vector3 hipPos = pOb.Position;
+            // Kept so the head and both upper arms are placed and jointed relative to the upper
+            // torso, even after pOb moves on.
+            Vector3 upperTorsoPos = pOb.Position;
 
-            //join hip to waist
+            //join upper torso to stomach
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3(0, (iHipsToWaistHeight - 0.5f) / 2, 0);
-            axis = c1.Position + new Vector3(0, (iHipsToWaistHeight + 0.5f) / 2, 0);
+            connection = c1.Position + new Vector3(0, (fTorsoLength - 0.5f) / 2, 0);
+            axis = c1.Position + new Vector3(0, (fTorsoLength + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make center of Torso
-            pOb = new BEPUphysics.Entities.Prefabs.Box(hipPos + new Vector3(0, iCenterToHipHeight / 2 + 1, 0), 0.8f, 0.8f, 0.8f, 10);
+            //Make head
+            pOb = new BEPUphysics.Entities.Prefabs.Box(upperTorsoPos + new Vector3(0, fChestHeight / 2 + 1, 0), 0.8f, 0.8f, 0.8f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join center to hip
+            //join head to upper torso
             c1 = c2;
             c2 = pOb;
-            connection = hipPos + new Vector3(0, (iCenterToHipHeight - 0.5f) / 2, 0);
-            axis = hipPos + new Vector3(0, (iCenterToHipHeight + 0.5f) / 2, 0);
+            connection = upperTorsoPos + new Vector3(0, (fChestHeight - 0.5f) / 2, 0);
+            axis = upperTorsoPos + new Vector3(0, (fChestHeight + 0.5f) / 2, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            // c1 is the hip here, since c2 was moved on to the centre box; both thighs hang from
-            // it.
-            cPrev = c1;//hip
+            // c1 is the upper torso here, since c2 was moved on to the head; both upper arms hang
+            // from it.
+            cPrev = c1;//upper torso
 
-            //Make Right thigh
-            pOb = new BEPUphysics.Entities.Prefabs.Box(hipPos + new Vector3(-(iThighToKneeWidth + iKneeToAnkleWidth) / 2, -iCenterToHipHeight / 2 + iHipsToKneeHeight, 0), iKneeToAnkleWidth - 0.2f, 0.2f, 0.2f, 10);
+            //Make left upper arm
+            pOb = new BEPUphysics.Entities.Prefabs.Box(upperTorsoPos + new Vector3(-(fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), fUpperArmLength - 0.2f, 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join hip to right thigh
+            //join upper torso to left upper arm
             c1 = cPrev;
             c2 = pOb;
-            connection = hipPos + new Vector3(-(iThighToKneeWidth - 0.5f) / 2, -iCenterToHipHeight / 2 + iHipsToKneeHeight, 0);
-            axis = hipPos + new Vector3(-(iThighToKneeWidth + 0.5f) / 2, -iCenterToHipHeight / 2 + iHipsToKneeHeight, 0);
+            connection = upperTorsoPos + new Vector3(-(fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            axis = upperTorsoPos + new Vector3(-(fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make Right shin
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(-(iKneeToAnkleWidth + iAnkleToToeWidth) / 2, 0, 0), iAnkleToToeWidth - 0.2f, 0.2f, 0.2f, 10);
+            //Make left lower arm
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3(-(fUpperArmLength + fLowerArmLength) / 2, 0, 0), fLowerArmLength - 0.2f, 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
-            //join right thigh to right shin
+            //join left upper arm to left lower arm
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3(-(iKneeToAnkleWidth - 0.5f) / 2, 0, 0);
-            axis = c1.Position + new Vector3(-(iKneeToAnkleWidth + 0.5f) / 2, 0, 0);
+            connection = c1.Position + new Vector3(-(fUpperArmLength - 0.5f) / 2, 0, 0);
+            axis = c1.Position + new Vector3(-(fUpperArmLength + 0.5f) / 2, 0, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make Left thigh
-            pOb = new BEPUphysics.Entities.Prefabs.Box(hipPos + new Vector3((iThighToKneeWidth + iKneeToAnkleWidth) / 2, -iCenterToHipHeight / 2 + iHipsToKneeHeight, 0), iKneeToAnkleWidth - 0.2f, 0.2f, 0.2f, 10);
+            //Make right upper arm
+            pOb = new BEPUphysics.Entities.Prefabs.Box(upperTorsoPos + new Vector3((fShoulderWidth + fUpperArmLength) / 2, -fChestHeight / 2 + fNeckLength, 0), fUpperArmLength - 0.2f, 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
 
-            //join hip to left thigh
+            //join upper torso to right upper arm
             c1 = cPrev;
             c2 = pOb;
-            connection = hipPos + new Vector3((iThighToKneeWidth - 0.5f) / 2, -iCenterToHipHeight / 2 + iHipsToKneeHeight, 0);
-            axis = hipPos + new Vector3((iThighToKneeWidth + 0.5f) / 2, -iCenterToHipHeight / 2 + iHipsToKneeHeight, 0);
+            connection = upperTorsoPos + new Vector3((fShoulderWidth - 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
+            axis = upperTorsoPos + new Vector3((fShoulderWidth + 0.5f) / 2, -fChestHeight / 2 + fNeckLength, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
 
-            //Make Left shin
-            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3((iKneeToAnkleWidth + iAnkleToToeWidth) / 2, 0, 0), iAnkleToToeWidth - 0.2f, 0.2f, 0.2f, 10);
+            //Make right lower arm
+            pOb = new BEPUphysics.Entities.Prefabs.Box(pOb.Position + new Vector3((fUpperArmLength + fLowerArmLength) / 2, 0, 0), fLowerArmLength - 0.2f, 0.2f, 0.2f, 10);
             m_world.Space.Add(pOb);
             entities.Add(pOb);
-            //join left thigh to left shin
+            //join right upper arm to right lower arm
             c1 = c2;
             c2 = pOb;
-            connection = c1.Position + new Vector3((iKneeToAnkleWidth - 0.5f) / 2, 0, 0);
-            axis = c1.Position + new Vector3((iKneeToAnkleWidth + 0.5f) / 2, 0, 0);
+            connection = c1.Position + new Vector3((fUpperArmLength - 0.5f) / 2, 0, 0);
+            axis = c1.Position + new Vector3((fUpperArmLength + 0.5f) / 2, 0, 0);
             new Controllers.BaseJointController(m_world, c1, c2, connection, axis);
             
             // The placeholder box made before the avatar was ready leaves the space and the drawer.
@@ -363,7 +348,7 @@ namespace Shapes
         {
             World sim = m_world;
 
-            // Every joint rotation is left as identity; only the root pose follows the chest,
+            // Every joint rotation is left as identity; only the root pose follows the lower body,
             // taken from entities[0]'s position and orientation.
             m_avatarHandler.SetRotations(
                 Matrix.Identity, Matrix.Identity, Matrix.Identity, Matrix.Identity,
