@@ -698,9 +698,9 @@ namespace Screens
                 //we have to know this in order for rotations to be consistent relative to us
                 Matrix camWorld = m_sim.Game.Camera.WorldMatrix;
                 Quaternion camQuati ;
-                Vector3 no, noo;
+                Vector3 scale, translation;
                 //decompose it
-                camWorld.Decompose(out no, out camQuati, out noo);
+                camWorld.Decompose(out scale, out camQuati, out translation);
                 //so if we create a rotation of 
                 //rotating amount relative to current pos of camera...
                     

@@ -221,12 +221,12 @@ namespace Screens
 
         public void AcquireLock(int objectID, ActionWhenUnlocked myAction)
         {
-            byte gameID = 0;
+            byte playerID = 0;
             if (m_networkSession != null)
             {
-                gameID = m_networkSession.LocalGamers[0].Id;
+                playerID = m_networkSession.LocalGamers[0].Id;
             }
-            if (m_scene.RequestLock(objectID, gameID))
+            if (m_scene.RequestLock(objectID, playerID))
             {
                 myAction();
                 // A grabbed block stays locked while it is held; letting it go releases the lock.

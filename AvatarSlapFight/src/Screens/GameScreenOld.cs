@@ -169,26 +169,26 @@ namespace Screens
                 if (m_networkSession.IsHost)
                 {
                     //exchange the catheads, so that they're properly mirrored
-                    CubeObj marshmallow = m_otherPlayerRep;
+                    CubeObj temp = m_otherPlayerRep;
                     m_otherPlayerRep = m_playerRep;
-                    m_playerRep = marshmallow;
+                    m_playerRep = temp;
                 }
             }
 
-            Entity godman = m_playerRep.GetDefaultPart();
+            Entity defPart = m_playerRep.GetDefaultPart();
             // Because we don't want our cam to tumble around
-            ((Box)godman).AngularDamping = 1f;
+            defPart.AngularDamping = 1f;
 
             // Add a little AI to make it turn with the camera
-            m_playerRotator = new EntityRotator(godman);
+            m_playerRotator = new EntityRotator(defPart);
             m_sim.Space.Add(m_playerRotator);
 
             //other player's entity
             if (m_bNetworked)
             {
-                godman = m_otherPlayerRep.GetDefaultPart();
-                ((Box)godman).AngularDamping = 1f;
-                m_otherPlayerRotator = new EntityRotator(godman);
+                defPart = m_otherPlayerRep.GetDefaultPart();
+                defPart.AngularDamping = 1f;
+                m_otherPlayerRotator = new EntityRotator(defPart);
                 m_sim.Space.Add(m_otherPlayerRotator);
 
                 //other person's held objects
@@ -841,8 +841,8 @@ namespace Screens
                 
                 // We want the dude to see the stuff rotating, so we do this here
                 Quaternion newAngle = new Quaternion();
-                Vector3 derp1, derp2;
-                worldMat.Decompose(out derp1, out newAngle, out derp2);
+                Vector3 scale, translation;
+                worldMat.Decompose(out scale, out newAngle, out translation);
 
                 // The camera's rotation is combined with the accumulated manual rotation, so a
                 // held object turns with the view and keeps the player's extra spin.

@@ -53,7 +53,7 @@ namespace Screens
             // them.
             m_playerRep.GetDefaultPart().BecomeKinematic();
             Entity e = m_playerRep.GetDefaultPart();
-            ((Box)e).AngularDamping = 1.0f;
+            e.AngularDamping = 1.0f;
             e.CollisionInformation.CollisionRules.Personal = BEPUphysics.CollisionRuleManagement.CollisionRule.NoSolver;
             m_playerRotator = new EntityRotator(e);
             m_sim.Space.Add(m_playerRotator);
@@ -142,8 +142,8 @@ namespace Screens
 
             m_avatar.UpdateJointPositions();
 
-            // The beam starts midway between joints 33 and 38. UpdateJointPositions must run first
-            // or it uses last frame's joints.
+            // The beam starts midway between the left wrist and middle finger. UpdateJointPositions
+            // must run first or it uses last frame's joints.
             m_Beam.SourceTarget = (m_avatar.GetJointPosition(AvatarBone.WristLeft) + m_avatar.GetJointPosition(AvatarBone.FingerMiddleLeft)) / 2;
 
 

@@ -24,10 +24,10 @@ namespace Screens
             m_screen = screen;
             m_menuItems = new List<MenuSelectionItem>();
             m_bg = TextureContainer.GetSprite("images/menuBg", new Vector2(0, 0), 1000);
-            List<String> m_fileNames = AvatarSlapFight.SaveManager.FileNameList;
+            List<String> fileNames = AvatarSlapFight.SaveManager.FileNameList;
             
             // The extra pass adds the New Scene entry before the existing files.
-            for (int i = 0; i < m_fileNames.Count + 1; i++)
+            for (int i = 0; i < fileNames.Count + 1; i++)
             {
                 SpriteInstance s = TextureContainer.GetSprite("images/whitesquare", new Vector2(0, 0), 1000);
                 s.WidthScale = 100;
@@ -40,7 +40,7 @@ namespace Screens
                 {
                     // Index i-1 because item 0 is New Scene; FileNameList and ModifiedTimesList
                     // must stay in the same order.
-                    text.Add(m_fileNames[i-1]);
+                    text.Add(fileNames[i-1]);
                     // Fields are not zero-padded, so 9:05:03 shows as 9:5:3.
                     text.Add("Last Changed: " + AvatarSlapFight.SaveManager.ModifiedTimesList[i-1].Year + "/"
                         + AvatarSlapFight.SaveManager.ModifiedTimesList[i - 1].Month + "/"
