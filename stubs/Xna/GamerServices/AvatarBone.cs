@@ -1,6 +1,6 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.GamerServices.AvatarBone (Microsoft.Xna.Framework.Avatar.dll): the
 // ids of the avatar skeleton's bones. Only the bones the game and its avatar library use are named; each keeps XNA's
-// numeric value, because the game casts int literals to this enum. The skeleton has 71 bones (AvatarRenderer.BoneCount);
+// numeric value, the bone's index in the skeleton. The skeleton has 71 bones (AvatarRenderer.BoneCount);
 // the unnamed ids are the extra (face, toe, finger-joint, prop) bones.
 namespace Microsoft.Xna.Framework.GamerServices
 {
